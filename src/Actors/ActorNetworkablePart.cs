@@ -1,0 +1,3 @@
+namespace Creed_Arena.Actors
+{
+}

@@ -1,0 +1,28 @@
+using System;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework;
+
+namespace Creed_Arena.Levels
+{
+	public class TF1 : FourDoors
+	{
+		public TF1(CreedArena game) : base(game)
+		{
+			name = "TF1";
+
+			// Same light direction as Chasm; it is set while the level is constructed.
+			game.Renderer.DirectionalLightDirection = Vector3.Normalize(new Vector3(0.25f, -0.5f, -0.6f));
+		}
+
+		public override void LoadContent(ContentManager content)
+		{
+			base.LoadContent(content);
+		}
+
+		public override void Update(float dt)
+		{
+			base.Update(dt);
+		}
+	}
+
+}

@@ -1,0 +1,190 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Creed_Arena.Players
+{
+    /// <summary>
+    /// Melee enemy run as a state machine over the mode string: wait, search, attack, limbo,
+    /// waypoints, go_around, kickstart.
+    /// </summary>
+    public class Troll : Melee
+    {
+        float limboTimer;
+        Waypoint currentWP;
+        WaypointSystem WPSys;
+        string oldMode;
+        int routeNum = 0;
+        float rotationOffset = 0;
+        float blockTimer = 0;
+
+        public Troll(CreedArena game, Actor actor, int team) : base(game, actor, team)
+        {
+            mode = "wait";
+        }
+
+        private void StartSearch()
+        {
+            mode = "search";
+            m.SetMoveSpeed("walk");
+            m.WantedMoveDirection = Helper.Rot2Dir(m.Rotation);
+        }
+
+        private void StartWaypoints()
+        {
+            mode = "waypoints";
+            WPSys = game.Scene.Level.WaypointSystem;
+            currentWP = WPSys.GetClosestStartPoint(m.Position, out routeNum);
+        }
+
+        protected void Waypoints()
+        {
+            // A waypoint counts as reached within 2 units on the XZ plane; a finish point ends the
+            // route and returns to search.
+            if (WPSys.DistanceXZ(m.Position, currentWP.position) < 2)
+            {
+                if (currentWP.type == WaypointType.jump) m.Action("jump");
+                if (currentWP.type == WaypointType.finish) StartSearch();
+                else currentWP = WPSys.GetNextPoint(routeNum, currentWP);
+            }
+
+            float wantedRotation = Helper.Dir2Rot(WPSys.DirectionXZ(m.Position, currentWP.position)) + rotationOffset;
+            m.WantedMoveDirection = Helper.Rot2Dir(wantedRotation);
+
+            // Body blocked? Something's up
+            if (m.BodyBlock)
+            {
+                blockTimer += dt;
+                // After more than 1000 ms blocked, a start point leads to going around it;
+                // otherwise the troll attacks if it has a target, or else searches.
+                if (blockTimer > 1000)
+                {
+                    if (currentWP.type == WaypointType.start)
+                    {
+                        oldMode = "waypoints";
+                        StartGoAround(currentWP.position, m.WantedMoveDirection);
+                    }
+                    else if (target != null) mode = "attack";
+                    else StartSearch(); // should really not happen
+                }
+            }
+            else
+            {
+                blockTimer = 0;
+                // Now walk over some crates
+                if (m.FootBlock) m.Action("jump");
+                else rotationOffset *= 0.97f;
+            }
+            
+
+            // See some undead scum? Choke them
+            float d;
+            Vector3 v;
+            target = FindClosestFrontTarget(out d, out v, Helper.Rot2Dir(m.Rotation));
+            // Attacking does not begin while still heading for the route's start point.
+            if (d < 10 && currentWP.type != WaypointType.start)
+                mode = "attack";
+        }
+
+        /// <summary>
+        /// Take care of the action :D
+        /// </summary>
+        /// <param name="dt"></param>
+        public override void Update(float dt)
+        {
+            // In wait mode even the base update is skipped.
+            if (mode == "wait") return;
+
+            base.Update(dt);
+
+            if (mode == "limbo")
+            {
+                limboTimer += dt;
+                // The pause after a strike shrinks as difficulty rises: difficulty 1 waits 2300
+                // ms, difficulty 2 waits 1650 ms.
+                if (limboTimer > 1000 + 1300 / difficulty) StartSearch();
+            }
+            else if (mode == "search")
+            {
+                if ((this.Actor.BodyBlock || BlockAhead()) && this.Actor.CurrentAction != "turn")
+                {
+                    // When blocked ahead, the troll turns one radian from its current facing.
+                    m.WantedFaceDirection = Helper.Rot2Dir(m.Rotation + 1);
+                    m.Action("turn");
+                }
+                else if (this.Actor.FootBlock)
+                    m.Action("jump");
+
+                // Being hit takes priority over sight and turns the troll on whoever hit it.
+                if (LastAggressor != null)
+                {
+                    target = LastAggressor;
+                    mode = "attack";
+                    m.Action("roar");
+                    m.SetMoveSpeed("run");
+                    m.WantedMoveDirection = Vector3.Normalize(target.Position - m.Position);
+                    LastAggressor = null;
+                }
+                else if (m.CurrentAction != "turn")
+                {
+                    float d = 0;
+                    Vector3 dir = Vector3.Zero;
+                    target = FindClosestFrontTarget(out d, out dir, Helper.Rot2Dir(m.Rotation));
+                    // Sight range scales with difficulty: 10 units per level.
+                    if (d < 10 * difficulty)
+                    {
+                        mode = "attack";
+                        m.Action("roar");
+                        m.SetMoveSpeed("run");
+                        m.WantedMoveDirection = dir;
+                    }
+                }
+            }
+            else if (mode == "attack")
+            {
+                if (target == null || target.Dead)
+                {
+                    StartSearch();
+                }
+                else
+                {
+                    m.WantedMoveDirection = Vector3.Normalize(target.Position - m.Position);
+                    if (this.Actor.BodyBlock)
+                    {
+                        oldMode = "attack";
+                        // If the target is more than 2 units higher, the troll follows waypoints
+                        // rather than walking around the obstacle.
+                        if (target.Position.Y - m.Position.Y > 2)
+                            StartWaypoints();
+                        else
+                            StartGoAround(target.Position, m.WantedMoveDirection);
+                    }
+                    else if (this.Actor.FootBlock)
+                        m.Action("jump");
+                    else
+                    {
+                        // Within 3 units it strikes, then waits in limbo before searching again.
+                        if (Vector3.Distance(m.Position, target.Position) < 3)
+                        {
+                            m.Action("shoot");
+                            mode = "limbo";
+                            limboTimer = 0;
+                        }
+                    }
+                }
+            }
+            else if (mode == "waypoints")
+            {
+                Waypoints();
+            }
+            else if (mode == "kickstart")
+            {
+                if (KickStartUpdate()) StartSearch();
+            }
+            else if (mode == "go_around")
+            {
+                if (GoAroundUpdate(dt)) mode = oldMode;
+            }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+
+namespace Creed_Arena
+{
+#if WINDOWS || XBOX
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            Run();
+        }
+
+        public static void Run()
+        {
+            if (System.Diagnostics.Debugger.IsAttached)
+            {
+                CreedArena game = new CreedArena();
+                game.Run();
+            }
+            else
+            {
+                try
+                {
+                    CreedArena game = new CreedArena();
+                    game.Run();
+                }
+                catch (Exception e)
+                {
+                    // File export:
+                    string output;
+                    output = e.Message;
+                    output += "\n\n" + e.StackTrace;
+                    string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\ErrorReport.txt"; ;
+                    StreamWriter file2 = new StreamWriter(path);
+                    file2.WriteLine(output);
+                    file2.Close();
+
+                    string fullPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\retry.dat";
+                    bool lastVal = File.Exists(fullPath);
+                    file2 = new StreamWriter(fullPath);
+
+                    if (lastVal)
+                    {
+                        file2.WriteLine("1");
+                    }
+                    else
+                    {
+                        file2.WriteLine("2");
+                    }
+                    file2.Close();
+
+                    MessageBox.Show(
+                         "There was a problem changing screen mode. " +
+                         "Creed Arena is now restarting.", "Attention");
+                    Run();
+                }
+            }
+        }
+    }
+#endif
+}
