@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Creed_Arena.Players;
 using Creed_Arena.Guns;
-using Creed_Arena.Scenes;
 using XNAnimation.Effects;
 
 namespace Creed_Arena
@@ -295,6 +294,8 @@ namespace Creed_Arena
             Move(Position + blastDir * 0.2f);
         }
 
+        public void InflictDamage(float damage, Actor aggressor) { InflictDamage(damage, aggressor, null, 0, false); }
+
         public virtual void InflictDamage(float damage, Actor aggressor, Vector3? blastDir, float blastForce, bool melee)
         {
             if (Dead) return;
@@ -505,7 +506,7 @@ namespace Creed_Arena
                         lock (GunLock)
                         {
                             if (gun == null) break;
-                            if (gun is Melee)
+                            if (gun is Guns.Melee)
                             {
                                 gun.Shoot();
                                 Action("swing");
@@ -560,6 +561,15 @@ namespace Creed_Arena
                     // the strike can land.
                     meleeTimer = 0f;
                     currentAction = action;
+                    break;
+
+                case "swing":
+                    // A melee weapon swings at the nearest enemy in front, as the bare melee does.
+                    meleeTarget = null;
+                    foreach (Actor actr in game.Scene.Actors)
+                        if (actr != this && !actr.Dead && actr.Player.Team != Player.Team && Vector3.Distance(actr.Center, Center) < meleeDist + actr.HitWidth
+                            && Vector3.Dot(Vector3.Normalize(actr.Center - Center), Helper.Rot2Dir(rotation)) > 0.5f) meleeTarget = actr;
+                    Action("melee");
                     break;
 
                 case "touchdown":
@@ -994,7 +1004,7 @@ namespace Creed_Arena
                     {
                         // For the 800 ms after a melee, and during melee or victory, a gun is held
                         // in melee pose instead of aimed.
-                        if (gun is Melee || currentAction == "melee" || currentAction == "victory" || meleeTimer < meleeTime)
+                        if (gun is Guns.Melee || currentAction == "melee" || currentAction == "victory" || meleeTimer < meleeTime)
                         {
                             UpdateMeleeWeapon();
                         }
@@ -1243,7 +1253,7 @@ namespace Creed_Arena
             lock (GunLock)
             {
                 if (gun == null) return;
-                if (gun is Melee)
+                if (gun is Guns.Melee)
                 {
                     trans = Matrix.CreateRotationX((float)Math.PI / 2f) *
                             Matrix.Invert(skinnedModel.SkeletonBones[handBoneIndex].InverseBindPoseTransform) *

@@ -92,7 +92,7 @@ namespace Creed_Arena
         private bool trialMode;
         public bool TrialMode
         {
-            get { return trialMode; }
+            get { return Guide.IsTrialMode; }
             set
             { trialMode = value; }
         }
@@ -194,6 +194,7 @@ namespace Creed_Arena
             Height = Options.Resolution.Y;
             graphics.PreferredBackBufferWidth = Width;
             graphics.PreferredBackBufferHeight = Height;
+            graphics.IsFullScreen = Options.FullScreen;
             if(apply)
                 graphics.ApplyChanges();
         }

@@ -542,6 +542,8 @@ namespace Creed_Arena
 				return true;
 			if (IS(mesh, PartType.Wall))
 				return true;
+			if (IS(mesh, PartType.KegZone))
+				return true;
 			return false;
 		}
 

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using XNAnimation;
 using XNAnimation.Effects;
-using Template.Toolbox;
-using Template.Toolbox.Collision;
 
 using Creed_Arena.Actors;
 

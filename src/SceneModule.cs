@@ -13,7 +13,6 @@ using Creed_Arena.LevelParts;
 using Creed_Arena.Collisions;
 using Creed_Arena.Guns;
 using Creed_Arena.Players;
-using Creed_Arena.Weapons;
 
 namespace Creed_Arena
 {

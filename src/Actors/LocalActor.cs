@@ -12,8 +12,7 @@ using Microsoft.Xna.Framework.Graphics.PackedVector;
 using XNAnimation;
 using XNAnimation.Controllers;
 
-using Template;
-using Template.Toolbox;
+using Creed_Arena.Guns;
 
 using Creed_Arena.LevelParts;
 

@@ -223,7 +223,7 @@ namespace Creed_Arena.Actors
                 return;
 
 
-            if (gun is Melee || melee || currentAction == "victory" || meleeTimer < meleeTime)
+            if (gun is Guns.Melee || melee || currentAction == "victory" || meleeTimer < meleeTime)
                 UpdateMeleeWeapon();
             else
                 UpdateWeapon();

@@ -77,12 +77,15 @@ namespace Creed_Arena.Actors
 			if( currentAction == action ) return;
 
 			// Ignore actions once dead
-			if( Dead && currentAction != "resurect" ) return;
+			if( Dead && action != "resurrect" ) return;
 
 			// Only the rifle fires on "shoot"; the two launchers are updated each frame but never
 			// triggered here.
 			switch( action )
 			{
+				case "resurrect":
+					base.Action( action );
+					break;
 				case "shoot":
 					guns[0].Shoot();
 					break;

@@ -84,7 +84,7 @@ namespace Creed_Arena.Challenges
             new DeathKnight(game, Vector3.Zero, 0).LoadContent();
             new Human(game, Vector3.Zero, 0).LoadContent();
             new Kremlin(game, Vector3.Zero, 0).LoadContent();
-            new Troll(game, Vector3.Zero, 0).LoadContent();
+            new Actors.Troll(game, Vector3.Zero, 0).LoadContent();
 
             game.Scene.Actors.Clear();
 

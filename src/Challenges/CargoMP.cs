@@ -23,7 +23,7 @@ namespace Creed_Arena.Challenges
 
         public override Level GetLevel()
         {
-            return new Cargo(game);
+            return new Levels.Cargo(game);
         }
 
         public override ChallengeCard GetCard(Rectangle cardShape)

@@ -21,7 +21,7 @@ namespace Creed_Arena.Challenges
             description = "First to 20 kills wins.";
         }
 
-        public override Levels.Level GetLevel()
+        public override Level GetLevel()
         {
             return new Levels.Chasm(game);
         }

@@ -121,7 +121,7 @@ namespace Creed_Arena.Challenges
 
 		public override Level GetLevel()
 		{
-			Levels.Level level = new Levels.Tomb(game);
+			Level level = new Levels.Tomb(game);
 			ambientLight = new Microsoft.Xna.Framework.Vector3(0.03f, 0.03f, 0.09f) * 1.5f;
 			
 			game.Renderer.DirectionalLightDirection = Microsoft.Xna.Framework.Vector3.Normalize(new Microsoft.Xna.Framework.Vector3(0.15f, -0.3f, -0.6f));
@@ -141,8 +141,8 @@ namespace Creed_Arena.Challenges
 
 			game.Scene.SkyDome.Brightness = 0.5f;
 
-			Actors.Actor actor;
-			Players.Player hman;
+			Actor actor;
+			Player hman;
 
 			string[] winners = game.Chart.GetContestants(ChartItem.Type.WildCat, 2);
 
@@ -178,7 +178,7 @@ namespace Creed_Arena.Challenges
 			KickStart();
 		}
 
-		public override Microsoft.Xna.Framework.Vector3 GetRezPos(Actors.Actor actor)
+		public override Microsoft.Xna.Framework.Vector3 GetRezPos(Actor actor)
 		{
 			// Random(2)*2-1 gives -1 or 1, so respawns land at z = -25 or z = 25, 10 units up.
 			int side = game.Random(2)*2 - 1;

@@ -23,7 +23,7 @@ namespace Creed_Arena.Challenges
 
         public override Level GetLevel()
         {
-            return new Fort(game);
+            return new Levels.Fort(game);
         }
 
         public override ChallengeCard GetCard(Rectangle cardShape)

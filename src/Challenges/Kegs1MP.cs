@@ -19,7 +19,7 @@ namespace Creed_Arena.Challenges
             TeamCount = 3;
         }
 
-        public override Levels.Level GetLevel()
+        public override Level GetLevel()
         {
             return new Levels.Kegs1(game);
         }
@@ -47,7 +47,7 @@ namespace Creed_Arena.Challenges
             // Random(628)/100 gives an angle from 0 to 6.27 radians, about one full turn, and the
             // keg lands 4 units from the centre in that direction.
             Vector3 spawnPos = Helper.Rot2Dir((float)(game.Random(628) / 100f)) * 4;
-            Guns.Gun keg = new Guns.Keg(game, spawnPos);
+            Gun keg = new Guns.Keg(game, spawnPos);
             game.Multiplayer.BroadcastCreateWeapon(keg);
         }
 
@@ -60,13 +60,13 @@ namespace Creed_Arena.Challenges
             return GetHomeAreaPos(actor) * posPer + Vector3.Up * 7;
         }
 
-        protected override Guns.Gun RandomWeapon(float dt)
+        protected override Gun RandomWeapon(float dt)
         {
             // Clients return no weapon, so only the host's random placement takes effect.
             if (!game.Multiplayer.Host)
                 return null;
 
-            Guns.Gun gun = base.RandomWeapon(dt);
+            Gun gun = base.RandomWeapon(dt);
 
             return gun;
         }

@@ -17,7 +17,7 @@ namespace Creed_Arena.Challenges
             TeamCount = 3;
         }
 
-        public override Levels.Level GetLevel()
+        public override Level GetLevel()
         {
             return new Levels.Kegs2(game);
         }

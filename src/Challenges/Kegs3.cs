@@ -23,9 +23,9 @@ namespace Creed_Arena.Challenges
             TeamCount = 3;
         }
 
-        public override Levels.Level GetLevel()
+        public override Level GetLevel()
         {
-            Levels.Level level = new Levels.Kegs3(game);
+            Level level = new Levels.Kegs3(game);
             ambientLight = new Vector3(3, 3, 9) / 100f * 1.5f;
             game.Renderer.DirectionalLightDirection = Vector3.Normalize(new Vector3(0.15f, -0.3f, -0.6f));
             game.Renderer.DirectionalLightColor = new Vector3(1f, 1f, 3f) / 10f * 1.5f;
@@ -85,7 +85,7 @@ namespace Creed_Arena.Challenges
         protected override void AddKegUpdate(float dt)
         {
             bool addKeg = true;
-            foreach (Guns.Gun gun in game.Scene.Guns)
+            foreach (Gun gun in game.Scene.Guns)
             {
                 if (!(gun is Guns.Keg))
                     continue;

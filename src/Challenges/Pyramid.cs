@@ -22,7 +22,7 @@ namespace Creed_Arena.Challenges
             TeamGame = false;
         }
 
-        public override Levels.Level GetLevel()
+        public override Level GetLevel()
         {
             return new Levels.Pyramid(game);
         }
@@ -98,7 +98,7 @@ namespace Creed_Arena.Challenges
                 return false;
         }
 
-        protected override Guns.Gun ChooseRandomWeapon()
+        protected override Gun ChooseRandomWeapon()
         {
             return game.Scene.GetRecycledGun<Guns.PlasmaCannon>();
         }
@@ -109,7 +109,7 @@ namespace Creed_Arena.Challenges
             return base.GetWeaponPlacementPos() + Vector3.Up * 15f;
         }
 
-        public override Guns.Gun GetStartGun()
+        public override Gun GetStartGun()
         {
             return new Guns.Launcher(game, Vector3.Zero);
         }
@@ -117,7 +117,7 @@ namespace Creed_Arena.Challenges
         /// <summary>
         /// Returning false means no dropped gun stays in this arena.
         /// </summary>
-        public override bool GunLinger(Guns.Gun gun)
+        public override bool GunLinger(Gun gun)
         {
             return false;
         }

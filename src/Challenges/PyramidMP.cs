@@ -24,7 +24,7 @@ namespace Creed_Arena.Challenges
 
         public override Level GetLevel()
         {
-            return new Pyramid(game);
+            return new Levels.Pyramid(game);
         }
 
         public override ChallengeCard GetCard(Rectangle cardShape)

@@ -7,10 +7,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Creed_Arena.Guns;
-using Creed_Arena.Guns.Projectiles;
 using Creed_Arena.Players;
-using Creed_Arena.Bots;
-using Creed_Arena.Hats;
 using Creed_Arena.Levels;
 
 
@@ -34,7 +31,7 @@ namespace Creed_Arena.Challenges
         }
         public override Level GetLevel()
         {
-            Level level = new Snipers(game);
+            Level level = new Levels.Snipers(game);
             ambientLight = new Vector3(0.03f, 0.03f, 0.09f) * 1.5f;
             game.Renderer.DirectionalLightDirection = Vector3.Normalize(new Vector3(0.15f, -0.3f, -0.6f));
             game.Renderer.DirectionalLightColor = new Vector3(0.1f, 0.1f, 0.3f) * 1.5f;

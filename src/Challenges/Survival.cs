@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Creed_Arena.Actors;
 using Creed_Arena.Guns;
-using Creed_Arena.GameObjects;
-using Creed_Arena.HUD;
 using Creed_Arena.Players;
 using Creed_Arena.Levels;
 

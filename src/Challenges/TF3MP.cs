@@ -26,7 +26,7 @@ namespace Creed_Arena.Challenges
 
         public override Level GetLevel()
         {
-            return new TF3(game);
+            return new Levels.TF3(game);
         }
 
         public override ChallengeCard GetCard(Rectangle cardShape)

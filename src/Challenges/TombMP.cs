@@ -23,7 +23,7 @@ namespace Creed_Arena.Challenges
 
         public override Level GetLevel()
         {
-            return new Tomb(game);
+            return new Levels.Tomb(game);
         }
 
         public override ChallengeCard GetCard(Rectangle cardShape)

@@ -115,6 +115,7 @@ namespace Creed_Arena.Challenges
 			// The waypoint system is rebuilt around the training center so CPU players path within
 			// this ground.
 			game.Scene.Level.WaypointSystem = new WaypointSystem (game, "Training", center);
+			game.Scene.Level.WaypointSystem.Initialize ();
 
 			StartTraining ();
 		}

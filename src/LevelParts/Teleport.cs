@@ -23,7 +23,7 @@ namespace Creed_Arena.LevelParts
         private List<Teleport> teleports;
         private Teleport link;
         public bool RandomLink = true;
-        private List<Actors.Actor> received;
+        private List<Actor> received;
         private SoundEffect teleSound;
         private SoundEffectInstance teleSoundI;
 
@@ -32,7 +32,7 @@ namespace Creed_Arena.LevelParts
             this.game = game;
             this.position = position;
             this.teleports = teleports;
-            received = new List<Actors.Actor>();
+            received = new List<Actor>();
             teleSound = game.Content.Load<SoundEffect>("sounds/teleport");
         }
 
@@ -51,12 +51,12 @@ namespace Creed_Arena.LevelParts
         /// Transfers an actor
         /// </summary>
         /// <param name="actor"></param>
-        private void Transfer(Actors.Actor actor)
+        private void Transfer(Actor actor)
         {
             // check if theres people where we are arriving at 
             for(int i = 0; i< game.Scene.Actors.Count; i++)
             {
-                Actors.Actor curActor = game.Scene.Actors[i];
+                Actor curActor = game.Scene.Actors[i];
                 // Anyone standing within 1 unit of the arrival point takes 25 damage, credited to
                 // the arriving actor, and is pushed 1.5 units along their own facing direction.
                 if(Vector3.Distance(position, curActor.Position) < 1)
@@ -88,7 +88,7 @@ namespace Creed_Arena.LevelParts
             // A teleporter with random linking turned off and no link does nothing.
             if (link == null && !RandomLink) return;
 
-            foreach (Actors.Actor actor in game.Scene.Actors)
+            foreach (Actor actor in game.Scene.Actors)
             {
                 if (received.IndexOf(actor) != -1)
                 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
  
 using Creed_Arena.LevelParts;
-using Creed_Arena.Triggers;
 
 namespace Creed_Arena.Levels
 {

@@ -27,11 +27,7 @@ namespace Creed_Arena.Levels
 			game.SoundModule.Play3D(doorSound, ref doorSoundI[which], doors[doorNums[which, 0]].Position);
 		}
 
-		/// <summary>
-		/// This hides the base method instead of overriding it, so a call through a Level reference
-		/// runs the empty base version.
-		/// </summary>
-		public void CloseDoors(int which)
+		public override void CloseDoors(int which)
 		{
 			doors[doorNums[which, 0]].Move(DoorStatus.closing, 2);
 			doors[doorNums[which, 1]].Move(DoorStatus.closing, 2);

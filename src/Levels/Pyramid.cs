@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using Creed_Arena.Triggers;
 using Creed_Arena.LevelParts;
 
 namespace Creed_Arena.Levels

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using Creed_Arena.Actors;
-using Creed_Arena.Physics;
 
 namespace Creed_Arena.Levels
 {

@@ -6,5 +6,6 @@ namespace Creed_Arena.Menus
     class LobbyThread : ThreadWork
     {
         public LobbyThread() { }
+        public override void Work() { }
     }
 }

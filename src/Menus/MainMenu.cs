@@ -186,10 +186,10 @@ namespace Creed_Arena.Menus
 
                     InitGame(playerName, true);
 
-                    Actors.Actor h = new Actors.Human(q, Vector3.Zero, 0);
+                    Actor h = new Actors.Human(q, Vector3.Zero, 0);
                     // The player is built without being kept here, so its constructor has to
                     // register it with the game.
-                    Players.Player p = new Players.HumanPlayer(q, h, 1, controller, playerName);
+                    Player p = new Players.HumanPlayer(q, h, 1, controller, playerName);
 
                     break;
                 case "Co-Op Tournament":
@@ -198,7 +198,7 @@ namespace Creed_Arena.Menus
                     lastController = controller;
                     TwoPlayer = true;
                     q.NetworkGame = false;
-                    multiSignIn.Start(2);
+                    multiSignIn.Start(2, false);
                     break;
                 case "Live Multiplayer":
                     multiplayerMenu.Show();
@@ -237,7 +237,7 @@ namespace Creed_Arena.Menus
                 // whatever was set before, because StartTwoPlayer adds its own chart entries.
                 q.Chart.AddPlayer(playerName);
 
-                q.CardCollection.Start();
+                q.CardCollection.Start(false);
             }
             else
             {
@@ -290,8 +290,8 @@ namespace Creed_Arena.Menus
             // Players are created in the order PlayerOne, PlayerTwo on controllers 0 and 1. Their
             // order in the game's players list then picks their camera.
             InitGame("PlayerOne", true);
-            Actors.Actor h = new Actors.Human(q, Vector3.Zero, 0);
-            Players.Player p = new Players.HumanPlayer(q, h, 1, 0, "PlayerOne");
+            Actor h = new Actors.Human(q, Vector3.Zero, 0);
+            Player p = new Players.HumanPlayer(q, h, 1, 0, "PlayerOne");
             q.Chart.AddPlayer("PlayerOne");
 
             h = new Actors.Human(q, Vector3.Zero, 0);

@@ -354,7 +354,7 @@ namespace Creed_Arena.Menus
                 status = Status.startingClient;
             MultiPlayer.MPLevels level = (MultiPlayer.MPLevels)networkSession.SessionProperties[0];
             q.NetworkGame = true;
-            q.Menu.InitGame("MP");
+            q.Menu.InitGame("MP", true);
             q.TwoPlayer = q.Menu.TwoPlayer;
             Debug.WriteLine("start game pos: " + q.Multiplayer.PacketReader.Position);
             q.Multiplayer.StartLevel(level);

@@ -1,0 +1,14 @@
+using Microsoft.Xna.Framework;
+
+namespace Creed_Arena.Levels
+{
+	public class Snipers : FourDoors
+	{
+		public Snipers(CreedArena game)
+			: base(game)
+		{
+			name = "Snipers";
+			game.Renderer.DirectionalLightDirection = Vector3.Normalize(new Vector3(0.25f, -0.5f, -0.6f));
+		}
+	}
+}
