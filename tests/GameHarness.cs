@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework;
 using Xunit;
 using XKeys = Microsoft.Xna.Framework.Input.Keys;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // The game as Program.Main starts it, driven frame by frame: after each Update the script runs
 // and says whether to go on; keys and clicks are fed through the stand-in's window.
 class TestArena : CreedArena
