@@ -131,6 +131,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public const int PlaceholderVertexStride = 32;
         // Door meshes the game's four-door arenas look up by name; they have no parts (no geometry).
         static readonly string[] DoorNames = { "D_Door_N_R", "D_Door_N_L", "D_Door_E_R", "D_Door_E_L", "D_Door_S_R", "D_Door_S_L", "D_Door_W_R", "D_Door_W_L" };
+        // Keg zones (one a team) and walls the levels index, also part-less; teleport and flinger bones far
+        // out in the floor's corners, away from the arenas.
+        static readonly string[] ZoneNames = { "K_Zone_1", "K_Zone_2", "K_Zone_3" }, WallNames = { "W_Wall_N", "W_Wall_E", "W_Wall_S", "W_Wall_W" };
+        static readonly string[] CornerBones = { "TELEPORT_1", "TELEPORT_2", "TELEPORT_3", "TELEPORT_4", "FLINGER_1", "FLINGER_2" };
 
         internal Model(IList<ModelMesh> meshes, ModelBoneCollection bones) { Meshes = new ModelMeshCollection(meshes); Bones = bones; Root = bones[0]; }
 
@@ -154,7 +158,7 @@ namespace Microsoft.Xna.Framework.Graphics
             for (int i = 0; i < Math.Min(destinationBoneTransforms.Length, Bones.Count); i++) destinationBoneTransforms[i] = Bones[i].Transform;
         }
 
-        // The floor mesh "Floor" carrying a SkinnedModelBasicEffect; withDoors adds the part-less door meshes
+        // The floor mesh "Floor" carrying a SkinnedModelBasicEffect; withDoors adds the level parts above
         // around it (the placeholder for skinned models, which the game's levels are).
         internal static Model CreatePlaceholder(GraphicsDevice device, bool withDoors)
         {
@@ -213,6 +217,15 @@ namespace Microsoft.Xna.Framework.Graphics
                     Vector3 c = Vector3.Transform(new Vector3(i % 2 == 0 ? 0.75f : -0.75f, 1, -30), Matrix.CreateRotationY(-MathHelper.PiOver2 * (i / 2)));
                     meshes.Add(new ModelMesh(DoorNames[i], new BoundingSphere(c, 1), root, vb, ib, new ModelMeshPart[0]));
                 }
+            if (withDoors)
+            {
+                for (int i = 0; i < ZoneNames.Length; i++)
+                    meshes.Add(new ModelMesh(ZoneNames[i], new BoundingSphere(Vector3.Transform(new Vector3(0, 0, -20), Matrix.CreateRotationY(MathHelper.TwoPi * i / 3)), 3), root, vb, ib, new ModelMeshPart[0]));
+                for (int i = 0; i < WallNames.Length; i++)
+                    meshes.Add(new ModelMesh(WallNames[i], new BoundingSphere(Vector3.Transform(new Vector3(0, 1, -25), Matrix.CreateRotationY(-MathHelper.PiOver2 * i)), 1), root, vb, ib, new ModelMeshPart[0]));
+                for (int i = 0; i < CornerBones.Length; i++)
+                    bones[CornerBones[i]].Transform = Matrix.CreateTranslation(Vector3.Transform(new Vector3(450, 0, 450), Matrix.CreateRotationY(MathHelper.PiOver2 * i)));
+            }
             return new Model(meshes, bones);
         }
     }
