@@ -64,8 +64,8 @@ namespace Microsoft.Xna.Framework.Content
             if (t == typeof(SoundEffect)) return new SoundEffect(name);
             if (t == typeof(Song)) return new Song(name);
             if (t == typeof(Effect)) return new Effect(device);
-            if (t == typeof(Model)) return Model.CreatePlaceholder(device, false);
-            if (t == typeof(SkinnedModel)) return new SkinnedModel(Model.CreatePlaceholder(device, true));
+            if (t == typeof(Model)) return Model.CreatePlaceholder(device, null);
+            if (t == typeof(SkinnedModel)) return new SkinnedModel(Model.CreatePlaceholder(device, name));
             throw new ContentLoadException("No placeholder for content of type " + t.Name + ": " + name);
         }
 

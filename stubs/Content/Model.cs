@@ -131,10 +131,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public const int PlaceholderVertexStride = 32;
         // Door meshes the game's four-door arenas look up by name; they have no parts (no geometry).
         static readonly string[] DoorNames = { "D_Door_N_R", "D_Door_N_L", "D_Door_E_R", "D_Door_E_L", "D_Door_S_R", "D_Door_S_L", "D_Door_W_R", "D_Door_W_L" };
-        // Keg zones (one a team) and walls the levels index, also part-less; teleport and flinger bones far
-        // out in the floor's corners, away from the arenas.
+        // The parts that some levels' code indexes, also part-less: keg zones (one a team) of the keg
+        // levels, the Fort's walls, Kegs2's teleport bones and Kegs3's flinger bones.
         static readonly string[] ZoneNames = { "K_Zone_1", "K_Zone_2", "K_Zone_3" }, WallNames = { "W_Wall_N", "W_Wall_E", "W_Wall_S", "W_Wall_W" };
-        static readonly string[] CornerBones = { "TELEPORT_1", "TELEPORT_2", "TELEPORT_3", "TELEPORT_4", "FLINGER_1", "FLINGER_2" };
+        static readonly string[] KegLevels = { "Models/Kegs1", "Models/Kegs2", "Models/Kegs3", "Models/TF2" };
 
         internal Model(IList<ModelMesh> meshes, ModelBoneCollection bones) { Meshes = new ModelMeshCollection(meshes); Bones = bones; Root = bones[0]; }
 
@@ -158,9 +158,9 @@ namespace Microsoft.Xna.Framework.Graphics
             for (int i = 0; i < Math.Min(destinationBoneTransforms.Length, Bones.Count); i++) destinationBoneTransforms[i] = Bones[i].Transform;
         }
 
-        // The floor mesh "Floor" carrying a SkinnedModelBasicEffect; withDoors adds the level parts above
+        // The floor mesh "Floor" carrying a SkinnedModelBasicEffect; a skinned one (levels are) adds the level parts above
         // around it (the placeholder for skinned models, which the game's levels are).
-        internal static Model CreatePlaceholder(GraphicsDevice device, bool withDoors)
+        internal static Model CreatePlaceholder(GraphicsDevice device, string skinnedName)
         {
             int side = FloorCells + 1;
             var vb = new VertexBuffer(device, side * side * PlaceholderVertexStride, BufferUsage.None);
@@ -210,22 +210,22 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 new ModelMesh("Floor", new BoundingSphere(Vector3.Zero, FloorHalfSize * (float)Math.Sqrt(2)), root, vb, ib, new[] { part }),
             };
-            if (withDoors)
+            if (skinnedName != null)
                 for (int i = 0; i < DoorNames.Length; i++)
                 {
                     // Leaf pairs 1.5 apart on the north, east, south and west edges, 30 units out.
                     Vector3 c = Vector3.Transform(new Vector3(i % 2 == 0 ? 0.75f : -0.75f, 1, -30), Matrix.CreateRotationY(-MathHelper.PiOver2 * (i / 2)));
                     meshes.Add(new ModelMesh(DoorNames[i], new BoundingSphere(c, 1), root, vb, ib, new ModelMeshPart[0]));
                 }
-            if (withDoors)
-            {
+            if (Array.IndexOf(KegLevels, skinnedName) >= 0)
                 for (int i = 0; i < ZoneNames.Length; i++)
                     meshes.Add(new ModelMesh(ZoneNames[i], new BoundingSphere(Vector3.Transform(new Vector3(0, 0, -20), Matrix.CreateRotationY(MathHelper.TwoPi * i / 3)), 3), root, vb, ib, new ModelMeshPart[0]));
+            if (skinnedName == "Models/Fort")
                 for (int i = 0; i < WallNames.Length; i++)
                     meshes.Add(new ModelMesh(WallNames[i], new BoundingSphere(Vector3.Transform(new Vector3(0, 1, -25), Matrix.CreateRotationY(-MathHelper.PiOver2 * i)), 1), root, vb, ib, new ModelMeshPart[0]));
-                for (int i = 0; i < CornerBones.Length; i++)
-                    bones[CornerBones[i]].Transform = Matrix.CreateTranslation(Vector3.Transform(new Vector3(450, 0, 450), Matrix.CreateRotationY(MathHelper.PiOver2 * i)));
-            }
+            for (int i = 0; i < 4; i++)
+                if (skinnedName == "Models/Kegs2" || (skinnedName == "Models/Kegs3" && i < 2))
+                    bones[(skinnedName == "Models/Kegs2" ? "TELEPORT_" : "FLINGER_") + i].Transform = Matrix.CreateTranslation(Vector3.Transform(new Vector3(28, 0, 28), Matrix.CreateRotationY(MathHelper.PiOver2 * i)));
             return new Model(meshes, bones);
         }
     }
