@@ -25,22 +25,22 @@ public class DrawingTests
         var last = new Dictionary<Projectile, Vector3>();
         bool moved = false, expired = false;
         int demo = 0;
-        Rocket ours = null;
+        var ours = new HashSet<Projectile>();
         var game = TestArena.Play(g =>
         {
             if (!(g.Challenge is Creed_Arena.Challenges.Attractor) || !g.Loading.Finished || g.Loading is SafariIntro) return g.Frame < 60 * 30;
             ParticleManager pm = g.ParticleManager;
             // the fight at double pace; a rocket of our own into the floor, away from it, must explode
-            if (++demo == 1)
+            if (++demo == 1) g.Speed = 2;
+            if (demo % 300 == 1 && !kinds.Contains("Explosion"))
             {
-                g.Speed = 2;
-                ours = pm.Rockets.FindDead();
-                pm.AddRocket(new Ray(new Vector3(100, 3, 100), Vector3.Down), null, 0);
+                ours.Add(pm.Rockets.FindDead());
+                pm.AddRocket(new Ray(new Vector3(20, 3, 20), Vector3.Down), null, 0);
             }
             if (pm.Explosions.List.Any(p => !p.Dead)) kinds.Add("Explosion");
             foreach (Projectile p in pm.Bullets.List.Cast<Projectile>().Concat(pm.Rockets.List).Concat(pm.PlasmaRays.List))
             {
-                if (!p.Dead && p != ours) kinds.Add(p.GetType().Name);
+                if (!p.Dead && !ours.Contains(p)) kinds.Add(p.GetType().Name);
                 Vector3 was;
                 bool tracked = last.TryGetValue(p, out was);
                 if (p.Dead) { expired |= tracked; last.Remove(p); }

@@ -32,13 +32,10 @@ class TestArena : CreedArena
         return game;
     }
 
-    static void Raise(string method, EventArgs e)
+    void Raise(string method, EventArgs e)
     {
         typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { e });
     }
-    static Form Form { get { return (Form)typeof(Game).GetProperty("Form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(current); } }
-    static TestArena current;
-    public TestArena() { current = this; }
 
     public void KeyDown(XKeys key) { Raise("OnKeyDown", new KeyEventArgs((Keys)(int)key)); }
     public void KeyUp(XKeys key) { Raise("OnKeyUp", new KeyEventArgs((Keys)(int)key)); }
