@@ -4,7 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework
 {
-    // Full screen and multisampling are recorded but ignored: the game always runs in a window.
+    // Multisampling is recorded but ignored, and the game always runs in a window; full screen, as on a real adapter,
+    // takes only a size among the adapter's display modes.
     public class GraphicsDeviceManager : IGraphicsDeviceService, IDisposable
     {
         public static readonly int DefaultBackBufferWidth = 800, DefaultBackBufferHeight = 600;
@@ -49,7 +50,10 @@ namespace Microsoft.Xna.Framework
                 }
             };
             if (PreparingDeviceSettings != null) PreparingDeviceSettings(this, new PreparingDeviceSettingsEventArgs(info));
-            return info.PresentationParameters;
+            PresentationParameters pp = info.PresentationParameters;
+            if (pp.IsFullScreen && !System.Linq.Enumerable.Any(info.Adapter.SupportedDisplayModes, m => m.Width == pp.BackBufferWidth && m.Height == pp.BackBufferHeight))
+                throw new InvalidOperationException("The adapter has no full-screen mode " + pp.BackBufferWidth + "x" + pp.BackBufferHeight + ".");
+            return pp;
         }
 
         internal void CreateDevice()
