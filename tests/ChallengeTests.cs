@@ -106,12 +106,36 @@ public class ChallengeTests
         Assert.Equal(c.Winner.Team == g.Players[0].Team, c.LastRound && c.Lives > 0);
     }
 
+    // After the finish the score table's OK and then the chart's are clicked as the player does (J8, J9): the human's
+    // fans go onto the ranking chart and the game is back on the cards.
     [Fact]
-    public void PopularityPlatformsEndsAtTheFansTarget()
+    public void PopularityPlatformsEndsAtTheFansTargetAndTheFansReachTheChart()
     {
-        TestArena g;
-        var c = Finish(3, typeof(Popularity), true, out g);
-        Assert.True(g.Crowds.Fans[g.Players.IndexOf(c.Winner)] >= 5000);
+        Challenge c = null;
+        int before = -1;
+        int fans = 0, winnerFans = 0, click = 0;
+        var game = Play(new[] { 3 }, 8, 60 * 90, (g, f) =>
+        {
+            var me = g.Chart.FindItem(g.Players[0].Name);
+            if (before < 0) before = me.wantedSupporters;
+            if (!(c = g.Challenge).Finished) { Fight(g, f); return false; }
+            if (!g.CardCollection.NeedScene) return true;
+            Hold(g);
+            fans = g.Crowds.Fans[0];
+            winnerFans = g.Crowds.Fans[g.Players.IndexOf(c.Winner)];
+            // The chart takes the fans in a second after it opens; its OK is clicked once they are in.
+            var table = (bool)Field(g.CardCollection, "drawChart") ? Field(g.CardCollection, "chart") : g.Score;
+            if (table != g.Score && !(bool)Field(table, "updating")) return false;
+            var ok = (Rectangle)Field(Field(table, "button"), "shape");
+            if (++click % 8 == 0) To(g, ok.Center.X, ok.Center.Y);
+            Left(g, click % 8 == 2);
+            return false;
+        });
+        Assert.IsType<Platforms>(c);
+        Assert.True(winnerFans >= 5000 && fans > 0);
+        var item = game.Chart.FindItem(game.Players[0].Name);
+        Assert.Equal(before + fans, item.wantedSupporters);
+        Assert.Equal(item.wantedSupporters, item.supporters);
     }
 
     [Fact]
@@ -164,15 +188,17 @@ public class ChallengeTests
     }
 
     // The human fights as a player does, top-down: the right button leaves the over-the-shoulder view, then the
-    // pointer follows the nearest enemy, the keys run toward it and the left button fires.
+    // pointer follows the nearest enemy, the keys run toward it (up to it with a melee weapon) and the left button fires.
     static void Fight(TestArena g, int f)
     {
         var me = g.Players[0].Actor;
         Right(g, g.CameraControllers[0].CamAim && f % 20 < 3);
         var foe = g.Scene.Actors.Where(a => !a.Dead && a.Player.Team != g.Players[0].Team).OrderBy(a => Vector3.Distance(a.Position, me.Position)).FirstOrDefault();
         bool play = foe != null && !me.Dead && g.Challenge.Started && !g.Challenge.Finished && !g.CameraControllers[0].CamAim;
-        if (play) Steer(g, foe.Position, foe.Position, 8); else Hold(g);
-        Left(g, play && f % 30 < 20);
+        bool melee = me.Gun is Melee;
+        float d = play ? Steer(g, foe.Position, foe.Position, melee ? 1.5f : 8) : 0;
+        if (!play) Hold(g);
+        Left(g, play && f % 30 < 20 && (!melee || d < 2.1f));
     }
 
     [Fact]

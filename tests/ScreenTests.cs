@@ -185,22 +185,30 @@ public class ScreenTests
     }
 
     [Fact]
-    public void AFailedScreenModeRestoresTheSafeResolutionAtTheNextStart()
+    public void AFailedScreenModeIsReportedAndTheGameRestartsAtTheSafeResolution()
     {
-        string options = Steps.Dir + "options.dat", retry = Steps.Dir + "retry.dat";
+        string options = Steps.Dir + "options.dat", retry = Steps.Dir + "retry.dat", report = Steps.Dir + "ErrorReport.txt";
         byte[] saved = File.Exists(options) ? File.ReadAllBytes(options) : null;
-        var o = new Options(800, 600) { Resolution = new Point(4000, 3000) };
-        o.Save();
-        File.WriteAllText(retry, "2\n");
-        // Options tells the player with a message box; it is closed as the player would.
+        new Options(800, 600) { Resolution = new Point(4000, 3000), FullScreen = true }.Save();
+        File.Delete(retry);
+        // Program.Run as Main calls it: each message box is closed as the player would, then the restarted game's window
+        // once its title has loaded (closed while loading, the game fails in Dispose and restarts once more).
+        var closed = new System.Collections.Generic.List<string>();
         var timer = new System.Windows.Forms.Timer { Interval = 300 };
-        timer.Tick += delegate { foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms) { f.Close(); break; } };
+        int ticks = 0;
+        timer.Tick += delegate
+        {
+            foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
+                if (f.Text == "Attention" || ++ticks > 30) { closed.Add(f.Text); f.Close(); break; }
+        };
         try
         {
             timer.Start();
-            Assert.Equal(new Point(1024, 768), new Options(1024, 768).Resolution);
+            Program.Run();
+            Assert.Contains("4000x3000", File.ReadAllText(report));
+            Assert.Equal(new[] { "Attention", "Attention" }, closed.GetRange(0, 2));
+            Assert.Equal(3, closed.Count);
             Assert.False(File.Exists(retry));
-            Assert.Equal(new Point(4000, 3000), new Options(1024, 768).Resolution);
         }
         finally
         {
