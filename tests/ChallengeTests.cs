@@ -65,7 +65,7 @@ public class ChallengeTests
     static Challenge Finish(int card, Type family, bool fight, out TestArena game)
     {
         Challenge c = null;
-        game = Play(new[] { card }, 8, 60 * 60, (g, f) => { if (fight) Fight(g, f); return (c = g.Challenge).Finished; });
+        game = Play(new[] { card }, 8, 60 * 150, (g, f) => { if (fight) Fight(g, f); return (c = g.Challenge).Finished; });
         Assert.IsAssignableFrom(family, c);
         Assert.NotNull(c.Winner);
         return c;

@@ -86,6 +86,7 @@ namespace Microsoft.Xna.Framework.Input
         internal static void Attach(Form form)
         {
             window = form;
+            lock (typeof(Mouse)) buttons = MouseButtons.None;
             form.MouseMove += (s, e) => { lock (typeof(Mouse)) { x = e.X; y = e.Y; } };
             form.MouseDown += (s, e) => { lock (typeof(Mouse)) { x = e.X; y = e.Y; buttons |= e.Button; } };
             form.MouseUp += (s, e) => { lock (typeof(Mouse)) { x = e.X; y = e.Y; buttons &= ~e.Button; } };
