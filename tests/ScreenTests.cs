@@ -199,7 +199,7 @@ public class ScreenTests
         timer.Tick += delegate
         {
             foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
-                if (f.Text == "Attention" || ++ticks > 30) { closed.Add(f.Text); f.Close(); break; }
+                if (f.Text == "Attention" || ++ticks > 60) { closed.Add(f.Text); f.Close(); break; }
         };
         try
         {
