@@ -90,12 +90,35 @@ public class ChallengeTests
         Assert.True(failed.Count == 0, string.Join("\n", failed));
     }
 
-    [Fact]
-    public void DeathmatchCargoEndsAtTheFragLimit()
+    // After a finish the OK of the score table (deathmatch) and then the chart's are clicked as the player does (J8,
+    // J9); the chart takes the fans in a second after it opens, and its OK is clicked once they are in. True once the
+    // game is back on the cards.
+    static int click;
+    static bool ClickThroughTables(TestArena g)
     {
-        TestArena g;
-        var c = Finish(6, typeof(Deathmatch), true, out g);
-        Assert.True(c.TeamKills[c.Winner.Team - 1] >= 25);
+        if (!g.CardCollection.NeedScene) return true;
+        Hold(g);
+        var table = (bool)Field(g.CardCollection, "drawChart") ? Field(g.CardCollection, "chart") : g.Score;
+        if (table != g.Score && !(bool)Field(table, "updating")) return false;
+        var ok = (Rectangle)Field(Field(table, "button"), "shape");
+        if (++click % 8 == 0) To(g, ok.Center.X, ok.Center.Y);
+        Left(g, click % 8 == 2);
+        return false;
+    }
+
+    [Fact]
+    public void DeathmatchCargoEndsAtTheFragLimitWithTheScoreTableThenTheChart()
+    {
+        Challenge c = null;
+        bool table = false;
+        Play(new[] { 6 }, 8, 60 * 150, (g, f) =>
+        {
+            if (!(c = g.Challenge).Finished) { Fight(g, f); return false; }
+            table |= g.Score.Showing;
+            return ClickThroughTables(g);
+        });
+        Assert.IsType<Cargo>(c);
+        Assert.True(c.TeamKills[c.Winner.Team - 1] >= 25 && table);
     }
 
     [Fact]
@@ -106,30 +129,18 @@ public class ChallengeTests
         Assert.Equal(c.Winner.Team == g.Players[0].Team, c.LastRound && c.Lives > 0);
     }
 
-    // After the finish the score table's OK and then the chart's are clicked as the player does (J8, J9): the human's
-    // fans go onto the ranking chart and the game is back on the cards.
+    // The human's fans go onto the ranking chart and the game is back on the cards.
     [Fact]
     public void PopularityPlatformsEndsAtTheFansTargetAndTheFansReachTheChart()
     {
         Challenge c = null;
-        int before = -1;
-        int fans = 0, winnerFans = 0, click = 0;
-        var game = Play(new[] { 3 }, 8, 60 * 90, (g, f) =>
+        int before = -1, fans = 0, winnerFans = 0;
+        var game = Play(new[] { 3 }, 8, 60 * 150, (g, f) =>
         {
-            var me = g.Chart.FindItem(g.Players[0].Name);
-            if (before < 0) before = me.wantedSupporters;
+            if (before < 0) before = g.Chart.FindItem(g.Players[0].Name).wantedSupporters;
             if (!(c = g.Challenge).Finished) { Fight(g, f); return false; }
-            if (!g.CardCollection.NeedScene) return true;
-            Hold(g);
-            fans = g.Crowds.Fans[0];
-            winnerFans = g.Crowds.Fans[g.Players.IndexOf(c.Winner)];
-            // The chart takes the fans in a second after it opens; its OK is clicked once they are in.
-            var table = (bool)Field(g.CardCollection, "drawChart") ? Field(g.CardCollection, "chart") : g.Score;
-            if (table != g.Score && !(bool)Field(table, "updating")) return false;
-            var ok = (Rectangle)Field(Field(table, "button"), "shape");
-            if (++click % 8 == 0) To(g, ok.Center.X, ok.Center.Y);
-            Left(g, click % 8 == 2);
-            return false;
+            if (g.CardCollection.NeedScene) { fans = g.Crowds.Fans[0]; winnerFans = g.Crowds.Fans[g.Players.IndexOf(c.Winner)]; }
+            return ClickThroughTables(g);
         });
         Assert.IsType<Platforms>(c);
         Assert.True(winnerFans >= 5000 && fans > 0);
