@@ -8,9 +8,9 @@ using Creed_Arena.Storage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
-using BF = System.Reflection.BindingFlags;
 using XKeys = Microsoft.Xna.Framework.Input.Keys;
 using Dummy = Creed_Arena.Actors.Dummy;
+using static Steps;
 
 // The card collection's challenges (J4, J6, J10), each started as the player does: any key on the title demo,
 // Enter on "Solo Tournament", then Enter on the selected card. Cards past the fourth are behind the trial check,
@@ -19,7 +19,6 @@ public class ChallengeTests
 {
     static int reached;
     static string note = "";
-    static object Field(object o, string n) { return o.GetType().GetField(n, BF.NonPublic | BF.Instance).GetValue(o); }
 
     // Plays `cards` in turn in one game; `done` runs after every frame of a challenge and says when to leave it
     // (back to the cards as the pause menu's QUIT does). Every card is opened and the next one selected as a
@@ -31,13 +30,12 @@ public class ChallengeTests
         held.Clear(); left = false;
         try
         {
-            int step = 0, at = 0, start = 0;
+            var toCards = ToCards();
+            int next = 0, step = 3, at = 0, start = 0;
             return TestArena.Play(g =>
             {
                 Assert.True(g.Frame < budget, "card " + cards[reached] + " did not finish in time" + note);
-                if (step == 0 && g.Loading.Finished && g.Challenge is Attractor && g.Frame > 30) { step = 1; at = g.Frame + 1; }
-                else if (step == 1 && g.Tap(XKeys.Enter, at) && g.InMenu) { step = 2; at = g.Frame + 10; }
-                else if (step == 2 && g.Tap(XKeys.Enter, at) && !g.InMenu && g.CardCollection.Showing && g.Loading.Finished) step = 3;
+                if (next < toCards.Length) { while (next < toCards.Length && toCards[next](g)) next++; }
                 else if (step == 3)
                 {
                     var data = new ProgressData { Unlocked = 17, Selected = cards[reached], Level = g.Difficulty.Level };
@@ -101,9 +99,15 @@ public class ChallengeTests
         var table = (bool)Field(g.CardCollection, "drawChart") ? Field(g.CardCollection, "chart") : g.Score;
         if (table != g.Score && !(bool)Field(table, "updating")) return false;
         var ok = (Rectangle)Field(Field(table, "button"), "shape");
-        if (++click % 8 == 0) To(g, ok.Center.X, ok.Center.Y);
-        Left(g, click % 8 == 2);
+        ClickAt(g, ok.Center.X, ok.Center.Y);
         return false;
+    }
+
+    // Clicks at (x, y) every few frames, as a player does until the button answers.
+    static void ClickAt(TestArena g, float x, float y)
+    {
+        if (++click % 8 == 0) To(g, x, y);
+        Left(g, click % 8 == 2);
     }
 
     [Fact]
@@ -168,10 +172,9 @@ public class ChallengeTests
     static int px, py;
     static void To(TestArena g, float x, float y) { g.MouseTo(px = (int)x, py = (int)y); }
     static void Left(TestArena g, bool down) { if (left != down) { if (down) g.MouseDown(px, py); else g.MouseUp(px, py); left = down; } }
-    static void Right(TestArena g, bool down) // the right button, raised on the window as GameHarness does the left
+    static void Right(TestArena g, bool down)
     {
-        typeof(System.Windows.Forms.Control).GetMethod(down ? "OnMouseDown" : "OnMouseUp", BF.NonPublic | BF.Instance).Invoke(typeof(Game).GetProperty("Form", BF.NonPublic | BF.Instance).GetValue(g),
-            new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, px, py, 0) });
+        if (down) g.MouseDown(px, py, System.Windows.Forms.MouseButtons.Right); else g.MouseUp(px, py, System.Windows.Forms.MouseButtons.Right);
     }
     static Vector3 Screen(TestArena g, Vector3 p) { var c = g.Cameras[0]; return c.Viewport.Project(p, c.Projection, c.View, Matrix.Identity); }
 
@@ -217,7 +220,6 @@ public class ChallengeTests
     {
         var center = new Vector3(34, 0, 0);
         var stages = new List<string>();
-        int click = 0;
         string viaStage = null;
         var game = Play(new[] { 0 }, 3, 60 * 60, (g, f) =>
         {
@@ -231,10 +233,9 @@ public class ChallengeTests
             if (((bool[])Field(boxes, "showingBox"))[0])
             {
                 // A message: its OK is clicked (found where TutorialBoxes draws it).
-                Hold(g); Left(g, false);
+                Hold(g);
                 var ok = (Vector2)Field(boxes, "aButtonPos");
-                if (++click % 8 == 0) To(g, ok.X + 4, ok.Y + 4);
-                Left(g, click % 8 == 2);
+                ClickAt(g, ok.X + 4, ok.Y + 4);
                 return false;
             }
             bool shoot = false;

@@ -40,8 +40,8 @@ class TestArena : CreedArena
     public void KeyDown(XKeys key) { Raise("OnKeyDown", new KeyEventArgs((Keys)(int)key)); }
     public void KeyUp(XKeys key) { Raise("OnKeyUp", new KeyEventArgs((Keys)(int)key)); }
     public void MouseTo(int x, int y) { Raise("OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
-    public void MouseDown(int x, int y) { Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
-    public void MouseUp(int x, int y) { Raise("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+    public void MouseDown(int x, int y, MouseButtons button = MouseButtons.Left) { Raise("OnMouseDown", new MouseEventArgs(button, 1, x, y, 0)); }
+    public void MouseUp(int x, int y, MouseButtons button = MouseButtons.Left) { Raise("OnMouseUp", new MouseEventArgs(button, 1, x, y, 0)); }
 
     // Holds a key for a few frames from `start` on, so edge detection sees it pressed then released.
     public bool Tap(XKeys key, int start)
