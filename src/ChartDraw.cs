@@ -28,7 +28,8 @@ namespace Creed_Arena
         float chartTimer = 0;
         int currPlayer;
         bool updating = false;
-        bool done = false;
+        // Update scores nothing before the first Start: the fans still held then are the title demo's.
+        bool done = true;
         /// <summary>
         /// Start does not reset doneStory, so the story never plays twice on the same instance.
         /// </summary>

@@ -78,10 +78,12 @@ public class ScreenTests
     {
         Steps.Clean();
         Challenge title = null;
-        Steps.Run(Steps.Concat(Steps.ToCards(), Steps.Do(g => { title = g.Challenge; Assert.Equal(0, Selected(g)); }),
+        // The title demo's gladiators win fans first; a new player still starts the tournament with none.
+        Steps.Run(Steps.Concat(new Step[] { Steps.Title, g => { g.Speed = 8; return g.Crowds.Fans[0] > 0; }, Steps.Do(g => g.Speed = 1) },
+            Steps.Concat(Steps.ToCards(), Steps.Do(g => { title = g.Challenge; Assert.Equal(0, Selected(g)); }),
             Steps.Press(Keys.Right), Steps.Press(Keys.Right), Steps.Do(g => Assert.Equal(2, Selected(g))),
             Steps.Press(Keys.Enter), Steps.Wait(60),
-            Steps.Do(g => { Assert.Same(title, g.Challenge); Assert.False(g.PurchaseScreen.Visible); Assert.True(g.CardCollection.Showing); })));
+            Steps.Do(g => { Assert.Same(title, g.Challenge); Assert.False(g.PurchaseScreen.Visible); Assert.True(g.CardCollection.Showing); Assert.Equal(0, g.Chart.PlayerSupporters(0)); }))));
     }
 
     [Fact]
