@@ -59,11 +59,11 @@ public class ChallengeTests
         finally { Guide.SimulateTrialMode = true; note = ""; }
     }
 
-    // Plays one card until its challenge is finished, won or lost; the human stands idle or fights.
-    static Challenge Finish(int card, Type family, bool fight, out TestArena game)
+    // Plays one card until its challenge is finished, won or lost, with the human fighting.
+    static Challenge Finish(int card, Type family, out TestArena game)
     {
         Challenge c = null;
-        game = Play(new[] { card }, 8, 60 * 150, (g, f) => { if (fight) Fight(g, f); return (c = g.Challenge).Finished; });
+        game = Play(new[] { card }, 8, 60 * 150, (g, f) => { Fight(g, f); return (c = g.Challenge).Finished; });
         Assert.IsAssignableFrom(family, c);
         Assert.NotNull(c.Winner);
         return c;
@@ -129,7 +129,7 @@ public class ChallengeTests
     public void SurvivalTF3IsWonInTheLastRoundOrLostWithTheLives()
     {
         TestArena g;
-        var c = (Survival)Finish(13, typeof(Survival), true, out g);
+        var c = (Survival)Finish(13, typeof(Survival), out g);
         Assert.Equal(c.Winner.Team == g.Players[0].Team, c.LastRound && c.Lives > 0);
     }
 
@@ -157,7 +157,7 @@ public class ChallengeTests
     public void CollectKegs1EndsWhenAZoneHasItsKegs()
     {
         TestArena g;
-        var c = Finish(4, typeof(Collect), true, out g);
+        var c = Finish(4, typeof(Collect), out g);
         Assert.True(g.Scene.Level.KegZones[c.Winner.Team - 1].KegCount >= 3);
     }
 
@@ -176,7 +176,6 @@ public class ChallengeTests
     {
         if (down) g.MouseDown(px, py, System.Windows.Forms.MouseButtons.Right); else g.MouseUp(px, py, System.Windows.Forms.MouseButtons.Right);
     }
-    static Vector3 Screen(TestArena g, Vector3 p) { var c = g.Cameras[0]; return c.Viewport.Project(p, c.Projection, c.View, Matrix.Identity); }
 
     // Top-down play: the pointer on `aim`, and the keys that run toward `to` as it lies on the screen until within
     // `near`; held against something for half a second, the keys turn a quarter to slide round it. Gives the distance.
@@ -185,8 +184,8 @@ public class ChallengeTests
     static float Steer(TestArena g, Vector3 to, Vector3 aim, float near)
     {
         var me = g.Players[0].Actor.Position;
-        var s = Screen(g, to) - Screen(g, me);
-        var a = Screen(g, aim + Vector3.Up);
+        var s = g.HUD.ScreenPos(to, 0) - g.HUD.ScreenPos(me, 0);
+        var a = g.HUD.ScreenPos(aim + Vector3.Up, 0);
         To(g, a.X, a.Y);
         float d = new Vector2(to.X - me.X, to.Z - me.Z).Length();
         var keys = new List<XKeys>();
