@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Creed_Arena;
@@ -116,12 +117,15 @@ public class ScreenTests
         try
         {
             HelpOptions options = null;
+            string[] before = null;
             // Sound Volume is the third row; its left arrow sits 400 px into the row (HelpOptions.Draw).
             Func<TestArena, Point> soundLeft = g => new Point((g.Width - 640) / 2 + 435, (g.Height - 490) / 2 + 75 + 2 * 40 + 8);
-            Steps.Run(Steps.Title, Steps.Press(Keys.Enter), Steps.Menu, Steps.Do(g => { g.Options.SoundVolume = 0.5f; options = g.Menu.HelpOptions; }),
+            Steps.Run(Steps.Title, Steps.Press(Keys.Enter), Steps.Menu, Steps.Do(g => { g.Options.SoundVolume = 0.5f; g.Options.FullScreen = true; options = g.Menu.HelpOptions; }),
                 Steps.Wait(5), Steps.Press(Keys.Down), Steps.Press(Keys.Enter), g => options.Showing, Steps.Wait(30),
-                Steps.Click(soundLeft), Steps.Do(g => Assert.Equal(0.4f, g.Options.SoundVolume)), Steps.Press(Keys.Escape), g => !options.Showing);
+                Steps.Do(g => { g.Options.Save(); before = File.ReadAllLines(file); }), Steps.Click(soundLeft), Steps.Do(g => Assert.Equal(0.4f, g.Options.SoundVolume)), Steps.Press(Keys.Escape), g => !options.Showing);
             Assert.Equal(0.4f, new Options(800, 600).SoundVolume);
+            // The click, on the arrow's upper part, changes no other row (Sound Volume is the file's second line).
+            Assert.Equal(before.Where((line, i) => i != 1), File.ReadAllLines(file).Where((line, i) => i != 1));
         }
         finally { if (saved != null) File.WriteAllBytes(file, saved); else File.Delete(file); }
     }

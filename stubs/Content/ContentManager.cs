@@ -15,8 +15,9 @@ namespace Microsoft.Xna.Framework.Content
 
     public class ContentManager : IDisposable
     {
-        // Size of every placeholder texture.
-        public const int PlaceholderSize = 64;
+        // Size of every placeholder texture: no larger than the art the screens are laid out for (the
+        // Options sliders' 22-px arrows, in rows 40 px apart), so no placeholder covers its neighbour.
+        public const int PlaceholderSize = 22;
         readonly Dictionary<string, object> loaded = new Dictionary<string, object>();
 
         public ContentManager(IServiceProvider serviceProvider) : this(serviceProvider, "") { }
