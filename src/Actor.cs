@@ -689,6 +689,8 @@ namespace Creed_Arena
         protected void Rotate(ref float wanted, ref float actual, float speed)
         {
             if (actual == wanted) return;
+            // The step is scaled by dt / 16. At 16 ms per frame this gives exactly the speed.
+            speed *= dt / 16.0f;
             // WrapAngle keeps the turn on the short way round, within ±π.
             float diff = MathHelper.WrapAngle(wanted - actual);
             if (Math.Abs(diff) <= speed)
@@ -697,8 +699,7 @@ namespace Creed_Arena
                 return;
             }
             float sign = Math.Sign(diff);
-            // The step is scaled by 16 / dt. At 16 ms per frame this gives exactly the speed.
-            actual += sign * speed * (16.0f / dt);
+            actual += sign * speed;
         }
 
         protected virtual void ChooseRunAnimation()
@@ -1020,7 +1021,7 @@ namespace Creed_Arena
                             if (meleeTimer > 300f
                                 && meleeTarget != null
                                 && Vector3.Distance(GunPos, meleeTarget.Center) < meleeDist + meleeTarget.HitWidth
-                                && Vector3.Dot(meleeTarget.Center, Center) > 0.5f)
+                                && Vector3.Dot(Vector3.Normalize(meleeTarget.Center - GunPos), Helper.Rot2Dir(rotation)) > 0.5f)
                             {
                                 Vector3 rotDir = Vector3.Normalize(Helper.Rot2Dir(rotation + (float)Math.PI / 2));
                                 // Melee damage is 60 normally and rises to 138 at a 1.65 rampage

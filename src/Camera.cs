@@ -124,9 +124,9 @@ namespace Creed_Arena
         /// </summary>
         public void MoveFOV(float d)
         {
-            // Only changes while FOV is between 0.1 and 3.1 radians; a step can still carry it
-            // just past either bound.
-            if (FieldOfView > 0.1f && FieldOfView < 3.1f)
+            // Only takes a step that keeps FOV between 0.1 and 3.1 radians, so it never reaches pi
+            // and can always zoom back.
+            if (FieldOfView * d > 0.1f && FieldOfView * d < 3.1f)
             {
                 FieldOfView *= d;
                 NearPlane *= 1.0f / d;

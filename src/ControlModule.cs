@@ -135,8 +135,7 @@ namespace Creed_Arena
                     Camera camera = game.Cameras[player];
 
                     actor.WantedMoveDirection = RelativeDirection(currentState.ThumbSticks.Left, camera);
-                    // Any pressed key, not only WASD, makes the keyboard direction replace the
-                    // stick direction, so pressing an unrelated key stops stick movement.
+                    // A WASD direction replaces the stick direction; other keys leave it.
                     if (currentKB.GetPressedKeys().Length > 0)
                     {
                         Vector2 keyDirection = new Vector2();
@@ -144,7 +143,8 @@ namespace Creed_Arena
                         if (currentKB.IsKeyDown(Keys.D)) keyDirection.X += 1;
                         if (currentKB.IsKeyDown(Keys.W)) keyDirection.Y += 1;
                         if (currentKB.IsKeyDown(Keys.S)) keyDirection.Y -= 1;
-                        actor.WantedMoveDirection = RelativeDirection(keyDirection, camera);
+                        if (keyDirection != Vector2.Zero)
+                            actor.WantedMoveDirection = RelativeDirection(keyDirection, camera);
                     }
 
                     Vector2 scrollDirection;
@@ -206,9 +206,9 @@ namespace Creed_Arena
                     }
 
                     // A NaN here would come from the direction to the hit point, for example when
-                    // the hit lies exactly at the gun position.
+                    // the hit lies exactly at the gun position; the unclamped aim is kept then.
                     if (float.IsNaN(v))
-                        throw new InvalidOperationException();
+                        v = vRot;
                     actor.VerticalAim = v;
                 }
                 else
@@ -228,7 +228,8 @@ namespace Creed_Arena
                         if (currentKB.IsKeyDown(Keys.D)) keyDirection.X += 1;
                         if (currentKB.IsKeyDown(Keys.W)) keyDirection.Y += 1;
                         if (currentKB.IsKeyDown(Keys.S)) keyDirection.Y -= 1;
-                        actor.WantedMoveDirection = RelativeDirection(keyDirection, game.Cameras[player]);
+                        if (keyDirection != Vector2.Zero)
+                            actor.WantedMoveDirection = RelativeDirection(keyDirection, game.Cameras[player]);
                     }
                     #endregion
                 }

@@ -135,8 +135,7 @@ namespace Creed_Arena
         {
             lifeTimer += dt;
 
-            // The light fades linearly and goes negative only after the particle is already marked
-            // dead.
+            // The light fades linearly; on the frame it goes negative AddLight skips it.
             float lifeRatio = 1 - (lifeTimer / maxLifeSpan);
             Vector3 colour = new Vector3(1, 0.35f, 0) * 3;
             game.Renderer.AddLight(Position, colour * lifeRatio);

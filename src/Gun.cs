@@ -166,6 +166,7 @@ namespace Creed_Arena {
             // if there's a challenge and the gun shouldn't linger, then destroy the gun instead of falling to the ground
             if (!game.Challenge.GunLinger(this) && !Permanent && (!game.NetworkGame || game.Multiplayer.Host)) {
                 fallAndDie = true;
+                LazerAim = false;
                 indicator.Dead = true;
                 // A gun set to fall and die is given Actors[0] as its owner. This keeps the owner
                 // non-null, so the ground and blink timers in Update do not run while it falls.
@@ -208,6 +209,7 @@ namespace Creed_Arena {
             game.Scene.Guns.Add(this);
             indicator.Reset();
             groundTimer = 0;
+            flashTimer = 0;
             fallAndDie = false;
         }
 
@@ -369,10 +371,11 @@ namespace Creed_Arena {
                     }
                 }
                 else {
-                    // Clearing X and Z leaves the quaternion unnormalised. This is meant to drop
-                    // pitch and roll when the gun lands.
+                    // Clearing X and Z drops pitch and roll when the gun lands; the rest is
+                    // normalised again.
                     rotation.X = 0;
                     rotation.Z = 0;
+                    rotation.Normalize();
 
                     Move(fall, rotation);
                     fallSpeed = 0;
@@ -416,16 +419,17 @@ namespace Creed_Arena {
             int count = 0;
             foreach (ModelMesh modelMesh in model.Model.Meshes) {
                 // Meshes whose names start with "F_" are muzzle-flash geometry and are drawn only
-                // by DrawMuzzelFlash.
-                if (modelMesh.Name.StartsWith("F_"))
+                // by DrawMuzzelFlash. Material indices follow the order of every mesh part, so a
+                // skipped mesh still counts its parts.
+                if (modelMesh.Name.StartsWith("F_")) {
+                    count += modelMesh.MeshParts.Count;
                     continue;
+                }
 
                 game.GraphicsDevice.Indices = modelMesh.IndexBuffer;
 
                 foreach (ModelMeshPart meshPart in modelMesh.MeshParts) {
 
-                    // Material indices follow the order of every mesh part, so skipping meshes
-                    // here throws the count out of line with the constructor's array.
                     materials[count].SetParams(basicEffect, ref lastMat);
                     lastMat = materials[count];
                     count++;
@@ -452,8 +456,10 @@ namespace Creed_Arena {
             int count = 0;
             foreach (ModelMesh modelMesh in model.Model.Meshes) {
                 if (modelMesh.Name.StartsWith("F_")) {
-                    if (muzzleFlashTimer <= 0)
+                    if (muzzleFlashTimer <= 0) {
+                        count += modelMesh.MeshParts.Count;
                         continue;
+                    }
 
                     game.GraphicsDevice.RenderState.AlphaBlendOperation = BlendFunction.Add;
 
@@ -463,7 +469,10 @@ namespace Creed_Arena {
                     basicEffect.World = world;
                     basicEffect.CommitChanges();
                 }
-                else continue;
+                else {
+                    count += modelMesh.MeshParts.Count;
+                    continue;
+                }
 
                 game.GraphicsDevice.Indices = modelMesh.IndexBuffer;
 
@@ -556,7 +565,6 @@ namespace Creed_Arena {
                 bulletEffect.Parameters["matVP"].SetValue(camera.ViewProjection);
                 bulletEffect.Parameters["exposure"].SetValue(exposure);
                 bulletEffect.Parameters["baseColor"].SetValue(new Vector4(4, 0, 0, 1));
-                bulletEffect.Parameters["fade"].SetValue(true);
 
                 lazerModel.Meshes[0].Draw();
             }

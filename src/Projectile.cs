@@ -15,7 +15,7 @@ namespace Creed_Arena
     public class Projectile : Particle
     {
         public Ray Ray;
-        BoundingSphere end;
+        BoundingSphere? end;
         protected Actor owner;
         protected bool deadNext;
         float totalTravel;
@@ -32,9 +32,9 @@ namespace Creed_Arena
         {            
             this.owner = owner;
             Ray = ray;
-            // end is only set when the ray meets scenery; otherwise the previous value of end
-            // stays in place.
+            // end is where the ray meets scenery, or null when it meets none.
             Vector3? collision = game.Scene.Collision(ray);
+            end = null;
             if (collision.HasValue)
                 end = new BoundingSphere(collision.Value, 0.2f);
 
@@ -68,19 +68,11 @@ namespace Creed_Arena
                 Vector3 move = Ray.Direction * velocity * (dt / 1000.0f);
                 float frameVelocity = move.Length();
 
-                float? collision = Ray.Intersects(end);
+                float? collision = end.HasValue ? Ray.Intersects(end.Value) : null;
                 // Only hits within this frame's travel count, so the projectile cannot pass
-                // through between frames.
-                if (collision != null && collision < frameVelocity)
-                {
-                    Ray.Position += Ray.Direction * (float)collision.Value;
-                    Die(Ray.Position);
-                    // Scenery is checked before actors, so an actor behind the wall on this frame
-                    // is never hit.
-                    HitScenery(end.Center);
-
-                    return;
-                }
+                // through between frames. An actor is hit only before the scenery, so an actor
+                // behind the wall on this frame is never hit.
+                float reach = collision != null && collision < frameVelocity ? collision.Value : frameVelocity;
 
                 foreach (Actor a in game.Scene.Actors)
                 {
@@ -88,14 +80,23 @@ namespace Creed_Arena
                     // Skips the shooter so a projectile spawned inside its own hit box does not
                     // strike it.
                     if (a == owner) continue;
-                    collision = Ray.Intersects(a.BodyHitBox);
-                    if (collision != null && collision < frameVelocity)
+                    float? hit = Ray.Intersects(a.BodyHitBox);
+                    if (hit != null && hit < reach)
                     {
                         InflictDamage(a);
-                        Ray.Position += Ray.Direction * (float)collision.Value;
+                        Ray.Position += Ray.Direction * (float)hit.Value;
                         Die(Ray.Position);
                         return;
                     }
+                }
+
+                if (collision != null && collision < frameVelocity)
+                {
+                    Ray.Position += Ray.Direction * (float)collision.Value;
+                    Die(Ray.Position);
+                    HitScenery(end.Value.Center);
+
+                    return;
                 }
 
                 Ray.Position += move;

@@ -74,7 +74,7 @@ namespace Creed_Arena
 				diff = ( diff - new Vector3( 5, 5, 5 ) ) / 20.0f;
 				// Puffs are spread along the path just travelled, each jittered by up to ±0.25 on
 				// each axis.
-				game.ParticleManager.AddSmokePuff( Ray.Position - Ray.Direction * velocity / dt * ( (float)i / stepPuffs ) + diff );
+				game.ParticleManager.AddSmokePuff( Ray.Position - Ray.Direction * velocity * ( dt / 1000.0f ) * ( (float)i / stepPuffs ) + diff );
 			}
 
 			// Update sound effect

@@ -130,10 +130,10 @@ namespace Creed_Arena
         public void CheckXEdge(float y, float z, float minX, float maxX, Vector3 direction, ref Vector3? bestPos, ref float bestScore)
         {
             // Solves the plane equation for x; a normal with zero X makes this divide by zero,
-            // giving an infinite or NaN x that the range test rejects.
+            // giving an infinite or NaN x that the range test rejects (NaN fails every comparison).
             float x = (-y * plane.Normal.Y - z * plane.Normal.Z - plane.D) / plane.Normal.X;
 
-            if (x < minX || x > maxX)
+            if (!(x >= minX && x <= maxX))
                 return;
             CheckPoint(new Vector3(x, y, z), direction, ref bestPos, ref bestScore);
         }
@@ -141,7 +141,7 @@ namespace Creed_Arena
         {
             float y = (-x * plane.Normal.X - z * plane.Normal.Z - plane.D) / plane.Normal.Y;
 
-            if (y < minY || y > maxY)
+            if (!(y >= minY && y <= maxY))
                 return;
             CheckPoint(new Vector3(x, y, z), direction, ref bestPos, ref bestScore);
         }
@@ -149,7 +149,7 @@ namespace Creed_Arena
         {
             float z = (-x * plane.Normal.X - y * plane.Normal.Y - plane.D) / plane.Normal.Z;
 
-            if (z < minZ || z > maxZ)
+            if (!(z >= minZ && z <= maxZ))
                 return;
             CheckPoint(new Vector3(x, y, z), direction, ref bestPos, ref bestScore);
         }

@@ -38,6 +38,14 @@ public class CollisionTests
     }
 
     [Fact]
+    public void BoxRestingExactlyOnTheFloorGivesARealContact()
+    {
+        Vector3? contact = Floor().Collision(new BoundingBox(new Vector3(-20, 0, -20), new Vector3(-18, 2, -18)), new Vector3(0, -1, 0));
+        Assert.True(contact.HasValue);
+        Assert.False(float.IsNaN(contact.Value.X) || float.IsNaN(contact.Value.Y) || float.IsNaN(contact.Value.Z), contact.ToString());
+    }
+
+    [Fact]
     public void DegeneratePolygonIsNotStored()
     {
         var tree = new Octtree(4, 4, 4, 10);

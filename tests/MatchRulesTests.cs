@@ -93,6 +93,69 @@ public class MatchRulesTests
         });
     }
 
+    // A gladiator of the demo's arena whose player never acts, past its spawn grace.
+    static Actor Stand(TestArena g, Vector3 at, float rotation, int team)
+    {
+        Actor actor = new Creed_Arena.Actors.Human(g, at, rotation);
+        new Creed_Arena.Players.Dummy(g, actor, team);
+        actor.LifeTimer = 5000;
+        return actor;
+    }
+
+    [Fact]
+    public void AMeleeLandsInFrontAcrossTheOriginAndTurningKeepsItsPaceOnLongFrames()
+    {
+        OnTitleDemo((g, x, y, crowd) =>
+        {
+            // facing +X, the target just in front of it on the other side of the origin
+            Actor a = Stand(g, new Vector3(-1, 0, 0), MathHelper.PiOver2, 1), b = Stand(g, new Vector3(1, 0, 0), 0, 2);
+            a.TakeGun(new Creed_Arena.Guns.Rifle(g, Vector3.Zero));
+            a.Action("swing");
+            for (int n = 0; n < 40 && b.Player.LastAggressor == null; n++) a.Update(16);
+            Assert.Same(a, b.Player.LastAggressor);
+
+            Actor slow = Stand(g, new Vector3(10, 0, 10), 0, 1), fast = Stand(g, new Vector3(-10, 0, 10), 0, 1);
+            slow.WantedMoveDirection = fast.WantedMoveDirection = Helper.Rot2Dir(2);
+            for (int n = 0; n < 3; n++) slow.Update(16);
+            fast.Update(48);
+            Assert.True(slow.Rotation > 0.1f);
+            Assert.Equal(slow.Rotation, fast.Rotation, 3);
+        });
+    }
+
+    [Fact]
+    public void AShotHitsTheActorInFrontOfTheFloorWithinOneFrame()
+    {
+        OnTitleDemo((g, x, y, crowd) =>
+        {
+            Actor a = Stand(g, new Vector3(5, 0, -5), 0, 1), b = Stand(g, new Vector3(5, 0, 5), 0, 2);
+            var shot = new Bullet(g);
+            shot.Init(new Ray(new Vector3(5, 3, 5), Vector3.Down), a);
+            shot.Update(50);
+            Assert.Same(a, b.Player.LastAggressor);
+            Assert.True(shot.Ray.Position.Y > 1, "stopped at " + shot.Ray.Position);
+        });
+    }
+
+    [Fact]
+    public void ADroppedGunLandsLevelBlinksDiesAndComesBackShown()
+    {
+        OnTitleDemo((g, x, y, crowd) =>
+        {
+            Gun gun = new Creed_Arena.Guns.Rifle(g, Vector3.Zero);
+            gun.Move(new Vector3(8, 1, 8), Quaternion.CreateFromYawPitchRoll(0.5f, 0.7f, 0.3f));
+            for (int n = 0; n < 300 && !gun.Dead; n++) gun.Update(100);
+            Assert.True(gun.Dead);
+            Assert.Equal(1, ((Quaternion)Steps.Field(gun, "rotation")).Length(), 4);
+            // back from the pool, as SceneModule and GetRecycledGun pass it on
+            g.Scene.Guns.Remove(gun);
+            g.Scene.DeadGuns.Add(gun);
+            gun.Recycle();
+            gun.Update(16);
+            Assert.False(((Indicator)Steps.Field(gun, "indicator")).Dead);
+        });
+    }
+
     [Fact]
     public void DoorOpensToItsTravelAndClosesBack()
     {

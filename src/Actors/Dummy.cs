@@ -34,9 +34,8 @@ namespace Creed_Arena.Actors
 			// direction after flattening normalises to NaN.
 			Vector3 dir = aggressor.Position - Position;
 			dir.Y = 0; dir.Normalize();
-			// Relative angle is not wrapped, so differences beyond ±π fall through every range and
-			// keep the "Forward" default.
-			float d = Helper.Dir2Rot( dir ) - rotation;
+			// The relative angle is wrapped into ±π.
+			float d = MathHelper.WrapAngle( Helper.Dir2Rot( dir ) - rotation );
 			string anim = "Forward";
 			if( d < -MathHelper.PiOver4 * 3 || d > MathHelper.PiOver4 * 3 ) anim = "Forward";
 			if( d < MathHelper.PiOver4 && d > -MathHelper.PiOver4 ) anim = "Backward";

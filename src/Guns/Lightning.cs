@@ -150,11 +150,15 @@ namespace Creed_Arena.Guns
             {
                 if (fizzleI.State != SoundState.Playing)
                     fizzleI.Resume();
+                if (shotSoundI.State == SoundState.Playing)
+                    shotSoundI.Pause();
             }
             else
             {
                 if (shotSoundI.State != SoundState.Playing)
                     shotSoundI.Resume();
+                if (fizzleI.State == SoundState.Playing)
+                    fizzleI.Pause();
             }
             if (Owner.Player is Players.HumanPlayer)
                 ((Players.HumanPlayer)(Owner.Player)).Rumbler.RegisterRumble(0.1f, 0.1f, 0f);
