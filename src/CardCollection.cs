@@ -476,8 +476,8 @@ namespace Creed_Arena
                         waitCount = 0;
                     }
                     // While cards go out, the scroll lerp is driven by fadeTimer, so the grow and
-                    // slide take about 650 ms rather than scrollTime.
-                    scrollTimer = fadeTimer;
+                    // slide take the 650 ms of the transition rather than scrollTime.
+                    scrollTimer = Math.Min(fadeTimer, cardTransition) / cardTransition * scrollTime;
                     // The sky dims linearly from 1 to 0 over the 650 ms card transition.
                     fadeIn = 1 - fadeTimer / cardTransition;
                     fadeIn = Math.Max(fadeIn, 0);

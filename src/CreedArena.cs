@@ -223,7 +223,8 @@ namespace Creed_Arena
         }
 
         /// <summary>
-        /// Every camera is set to the full viewport here, including in split-screen mode.
+        /// Every camera gets its share of the full viewport: the whole of it, or in split-screen
+        /// mode its half, side by side as the Camera constructor lays them out.
         /// </summary>
         void GraphicsDevice_DeviceReset(object sender, EventArgs e)
         {
@@ -233,6 +234,8 @@ namespace Creed_Arena
                 for (int i = 0; i < Cameras.Length; i++)
                 {
                     Cameras[i].Viewport = GraphicsDevice.Viewport;
+                    Cameras[i].Viewport.Width /= Cameras.Length;
+                    Cameras[i].Viewport.X += i * Cameras[i].Viewport.Width;
                 }
             }
         }
@@ -397,12 +400,12 @@ namespace Creed_Arena
                 Scene.WaitForThreads();
 
                 float elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-                // Long frames are split into steps of 16.67 ms (one frame at 60 Hz) for the first
-                // camera only; e.g. 40 ms gives two 16.67 ms steps, then every camera gets the
-                // remaining 6.66 ms.
+                // Long frames are split into steps of 16.67 ms (one frame at 60 Hz) for every
+                // camera; e.g. 40 ms gives two 16.67 ms steps, then the remaining 6.66 ms.
                 while (elapsed > 16.67f)
                 {
-                    CameraControllers[0].Update(16.67f);
+                    for (int i = 0; i < Cameras.Length; i++)
+                        CameraControllers[i].Update(16.67f);
                     elapsed -= 16.67f;
                 }
                 for (int i = 0; i < Cameras.Length; i++)

@@ -42,8 +42,8 @@ namespace Creed_Arena
             bloomEffect.Parameters["dy"].SetValue(dy);
             
             // Blending is off so the downsampled image replaces the target's contents instead of
-            // mixing with them.
-            game.SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            // mixing with them; Immediate draws the sprite while the pass is on.
+            game.SpriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             bloomEffect.Begin();
             bloomEffect.CurrentTechnique.Passes[0].Begin();
             

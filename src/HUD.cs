@@ -528,33 +528,32 @@ namespace Creed_Arena
 
                 Gun gun = game.Players[player].Actor.Gun;
 
-                // Keg doesn't have an icon
+                // Keg doesn't have an icon; the last hit below is drawn all the same.
+                if (!(gun is Keg || gun == null))
+                {
+                    // Later checks win, so a gun matching several types gets the last icon that
+                    // applies.
+                    if (gun is Launcher)
+                        gunIcon = launcherIcon;
 
-                if (gun is Keg || gun == null)
-                    return;
-
-                // Later checks win, so a gun matching several types gets the last icon that
-                // applies.
-                if (gun is Launcher)
-                    gunIcon = launcherIcon;
-
-                if (gun is PlasmaCannon)
-                    gunIcon = plasmaIcon;
+                    if (gun is PlasmaCannon)
+                        gunIcon = plasmaIcon;
                 
-                if (gun is Shotgun)
-                    gunIcon = shotgunIcon;
+                    if (gun is Shotgun)
+                        gunIcon = shotgunIcon;
 
-                if (gun is Lightning)
-                    gunIcon = lightningIcon;
+                    if (gun is Lightning)
+                        gunIcon = lightningIcon;
 
-                y = (int)(game.Height * (1 - tileSafe) - gunIcon.Height);
-                if (alignLeft)
-                    x = (int)(game.Width * (tileSafe * 2)) + 10;
-                else
-                    x = (int)(game.Width - game.Width * tileSafe * 2 - gunIcon.Width) - infinity.Width;
+                    y = (int)(game.Height * (1 - tileSafe) - gunIcon.Height);
+                    if (alignLeft)
+                        x = (int)(game.Width * (tileSafe * 2)) + 10;
+                    else
+                        x = (int)(game.Width - game.Width * tileSafe * 2 - gunIcon.Width) - infinity.Width;
 
-                spriteBatch.Draw(gunIcon, new Vector2(x, y), Color.White);
-                spriteBatch.Draw(infinity, new Vector2(x + (float)gunIcon.Width, y), crowdNumColor);
+                    spriteBatch.Draw(gunIcon, new Vector2(x, y), Color.White);
+                    spriteBatch.Draw(infinity, new Vector2(x + (float)gunIcon.Width, y), crowdNumColor);
+                }
             }
             #endregion
             
@@ -571,7 +570,7 @@ namespace Creed_Arena
             Camera cam = game.Cameras[player];
             
             // SaveStateMode.None: render state changed by the effect is not restored after End.
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             // A sawtooth pulse: the timer is divided by 5 and wrapped at 100, so "pump" falls from
             // 0.3 to about 0.157 over every 500 ms, then jumps back.
@@ -580,8 +579,8 @@ namespace Creed_Arena
             veinEffect.Parameters["amount"].SetValue(veinAmount[player]);
             veinEffect.Parameters["pump"].SetValue(mod);
 
-            // The effect pass must stay open around the Draw; with Deferred sorting the sprite is
-            // actually drawn at spriteBatch.End, after the pass has already ended.
+            // The effect pass must stay open around the Draw; Immediate sorting draws the sprite
+            // there, while the pass is on.
             veinEffect.Begin();
             veinEffect.CurrentTechnique.Passes[0].Begin();
 

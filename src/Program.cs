@@ -7,6 +7,10 @@ namespace Creed_Arena
 #if WINDOWS || XBOX
     static class Program
     {
+        // True while the restarted game runs: a crash in it ends the program instead of restarting
+        // again, so a crash on every start cannot restart forever.
+        static bool restarting;
+
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
@@ -54,10 +58,14 @@ namespace Creed_Arena
                     }
                     file2.Close();
 
+                    if (restarting)
+                        return;
                     MessageBox.Show(
                          "There was a problem changing screen mode. " +
                          "Creed Arena is now restarting.", "Attention");
-                    Run();
+                    restarting = true;
+                    try { Run(); }
+                    finally { restarting = false; }
                 }
             }
         }

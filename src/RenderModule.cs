@@ -159,13 +159,12 @@ namespace Creed_Arena
             camera.InitializeOrtho(centre - dir * 200, centre, size, size);
         }
 
-        void Bake(DepthStencilBuffer dsb)
+        void Bake()
         {
             PlaceLightCamera(DirectionalBakeCamera, ShadowPos, 2 / BakeScale);
             DirectBakeShader.StartShader();
             game.Scene.Level.DrawDepth(true);
             DirectBakeShader.EndShader();
-            game.GraphicsDevice.DepthStencilBuffer = dsb;
             bakeBlur.VSMBlur(DirectBakeShader.Map);
             DirectBakeShader.Map = bakeBlur.Result;
             game.Scene.RegisterNewBake();
@@ -180,7 +179,7 @@ namespace Creed_Arena
             DepthStencilBuffer dsb = device.DepthStencilBuffer;
             Lights = GetLights(game.Camera != null ? game.Camera.Position : Vector3.Zero);
             if (DeviceReset && game.Scene != null)
-                Bake(dsb);
+                Bake();
 
             Camera[] cameras = JointCam ? new Camera[] { MainCam } : game.Cameras;
             foreach (Camera view in cameras)
@@ -192,7 +191,6 @@ namespace Creed_Arena
                 DirectShader.StartShader();
                 game.Scene.DrawDepthImmediate(directionalCamera);
                 DirectShader.EndShader();
-                device.DepthStencilBuffer = dsb;
 
                 device.Viewport = view.Viewport;
                 game.Scene.Draw(Exposure, directionalCamera, false);

@@ -598,7 +598,9 @@ namespace Creed_Arena
 
         public void KillThreads()
         {
-            for (int i = 0; i < cores.Length; i++)
+            // The workers exist only once Initialize has run; a window closed while the first
+            // scene loads has none yet.
+            for (int i = 0; threadWorkers != null && i < cores.Length; i++)
             {
                 threadWorkers[i].Die();
             }

@@ -13,7 +13,7 @@ namespace Creed_Arena
         CreedArena game;
         public Texture2D Map;
         public RenderTarget2D RT;
-        DepthStencilBuffer DSB;
+        DepthStencilBuffer DSB, oldDSB;
 
         int width, height;
         public Viewport Viewport;
@@ -38,7 +38,8 @@ namespace Creed_Arena
         {
             game.GraphicsDevice.SetRenderTarget(0, RT);
             // The depth buffer is swapped in too so its size matches the render target; the
-            // device's own buffer may be a different size.
+            // device's own buffer may be a different size, and EndShader puts it back.
+            oldDSB = game.GraphicsDevice.DepthStencilBuffer;
             game.GraphicsDevice.DepthStencilBuffer = DSB;
             game.GraphicsDevice.Viewport = Viewport;
 
@@ -48,6 +49,7 @@ namespace Creed_Arena
         public void EndShader()
         {
             game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.DepthStencilBuffer = oldDSB;
             
             // The map is read back only after the target is unbound.
             Map = RT.GetTexture();

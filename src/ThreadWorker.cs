@@ -36,8 +36,8 @@ namespace Creed_Arena
 
         public void Go()
         {
-            start.Set();
             done = false;
+            start.Set();
         }
 
         public void Die()

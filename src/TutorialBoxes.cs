@@ -149,10 +149,10 @@ namespace Creed_Arena
 
                 result += text[position];
                 if (text[position] == ' ') before = result.Length - 1;
-                if (font.MeasureString(result).X > width)
+                if (font.MeasureString(result).X > width && result[before] == ' ')
                 {
                     // Only the last space is turned into a line break, so a single word wider than
-                    // the line is not split.
+                    // the line is not split, and one with no space before it stays whole.
                     result = result.Remove(before, 1);
                     result = result.Insert(before, "\r\n");
                 }

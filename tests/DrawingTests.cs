@@ -145,6 +145,37 @@ public class DrawingTests
     }
 
     [Fact]
+    public void ZoomStaysBelowPiAndCanComeBack()
+    {
+        AtStart(g =>
+        {
+            var camera = new Camera(g, false, 0);
+            camera.FieldOfView = 3.05f;
+            camera.MoveFOV(1.05f);
+            Assert.True(camera.FieldOfView < 3.1f);
+            camera.MoveFOV(0.9f);
+            Assert.Equal(3.05f * 0.9f, camera.FieldOfView, 4);
+        });
+    }
+
+    [Fact]
+    public void TheShadowPassAndADeviceResetLeaveTheDeviceAndSplitViewsInPlace()
+    {
+        AtStart(g =>
+        {
+            var depth = g.GraphicsDevice.DepthStencilBuffer;
+            g.Renderer.DirectShader.StartShader();
+            g.Renderer.DirectShader.EndShader();
+            Assert.Same(depth, g.GraphicsDevice.DepthStencilBuffer);
+
+            g.TwoPlayer = true;
+            g.ChangeRes(true);
+            Assert.Equal(new[] { 0, g.Width / 2 }, g.Cameras.Select(c => c.Viewport.X));
+            Assert.All(g.Cameras, c => Assert.Equal(g.Width / 2, c.Viewport.Width));
+        });
+    }
+
+    [Fact]
     public void HitFlashLastsOneFrameAndLeavesTheStoredMaterial()
     {
         AtStart(g =>

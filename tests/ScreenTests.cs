@@ -185,6 +185,12 @@ public class ScreenTests
                 Assert.Equal("COMPLETED", data.Challenges[2].Status); Assert.Equal(700, data.Challenges[2].SupportersWon);
                 Assert.Equal(4, data.Unlocked); Assert.Equal(3, data.Selected);
                 Assert.Equal(700, (int)g.Chart.FindItem(Steps.Player).supporters);
+
+                // A chart file that can't be read starts a new chart, as a missing one does.
+                File.WriteAllText(Steps.SaveFile("chart"), "<ChartData><Items><Ite");
+                g.Chart.Initialize();
+                g.Chart.AddPlayer(Steps.Player);
+                Assert.All(g.Chart.GetContestants(ChartItem.Type.Kremlin, 2), name => Assert.NotNull(name));
             })));
         }
         finally { Steps.Clean(); }

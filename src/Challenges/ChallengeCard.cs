@@ -264,6 +264,7 @@ namespace Creed_Arena.Challenges
 
             // The pixels are copied into a new texture so it stays valid after the render target
             // is reused or its contents lost; a level count of 0 builds the full mip chain.
+            Helper.Dispose(Baked);
             Baked = new Texture2D(game.GraphicsDevice, renderTarget.Width, renderTarget.Height, 0, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Color);
 
             Color[] data = new Color[renderTarget.Width * renderTarget.Height];

@@ -182,12 +182,12 @@ namespace Creed_Arena.Challenges
                     Vector3.Zero, actor.Position) + Vector3.Up * 2.5f;
                 impulse.Normalize();
 
-                // power is computed but never used in the impulse.
-                float power = 9;
+                // Trolls are pushed twice as hard, dinos a twelfth as hard.
+                float power = 15;
                 if (actor is Actors.Troll) power *= 2;
                 if (actor is Actors.Dino) power /= 12f;
 
-                actor.Speed += impulse * 15 * dt / 1000 * actor.RampageMult;
+                actor.Speed += impulse * power * dt / 1000 * actor.RampageMult;
             }
         }
 

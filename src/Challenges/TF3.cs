@@ -73,7 +73,7 @@ namespace Creed_Arena.Challenges
             player = new CPUContestant(game, actor, 2, contestants[2], 0.5f);
             AddActorToPool(actor, player);
 
-            actor = new Android(game, new Vector3(1f, 0.1f, 31f), -1.6f);
+            actor = new Android(game, new Vector3(1f, 0.1f, 31f), 3.2f);
             player = new CPUContestant(game, actor, 2, contestants[3], 0.5f);
             AddActorToPool(actor, player);
 

@@ -76,7 +76,7 @@ namespace Creed_Arena.Challenges
             player = new CPUContestant(game, a, 2, name[2], 1);
             AddActorToPool(a, player);
 
-            a = new Android(game, new Vector3(1, 0.1f, 31), -1.6f);
+            a = new Android(game, new Vector3(1, 0.1f, 31), 3.2f);
             player = new CPUContestant(game, a, 2, name[3], 1);
             AddActorToPool(a, player);
 

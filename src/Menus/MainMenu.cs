@@ -376,14 +376,14 @@ namespace Creed_Arena.Menus
             Vector2 pos = new Vector2(mainPanelRect.X + 5, mainPanelRect.Y);
             foreach (string item in items)
             {
+                // The listed items are drawn white, the others in the grey default.
+                fontColor = Color.Gray;
                 switch (item)
                 {
                     case "Solo Tournament":
                     case "Co-Op Tournament":
                     case "Help & Options":
                     case "Exit":
-                        // fontColor is never reset inside the loop, so once a listed item sets it
-                        // to white, every later item is drawn white as well.
                         fontColor = Color.White;
                         break;
                 }

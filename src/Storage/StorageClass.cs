@@ -103,20 +103,22 @@ namespace Creed_Arena.Storage
                         filename = Path.Combine(root, prefix + "progress.sav");
                         if (!File.Exists(filename))
                             break;
-                        stream = File.Open(filename, FileMode.Open);
-                        serializer = new XmlSerializer(typeof(ProgressData));
-                        ProgressData pdata = (ProgressData)serializer.Deserialize(stream);
-                        game.CardCollection.SetProgress(pdata);
-                        stream.Close();
+                        using (stream = File.Open(filename, FileMode.Open))
+                        {
+                            serializer = new XmlSerializer(typeof(ProgressData));
+                            ProgressData pdata = (ProgressData)serializer.Deserialize(stream);
+                            game.CardCollection.SetProgress(pdata);
+                        }
                         break;
 
                     case Operation.SaveProgress:
                         filename = Path.Combine(root, prefix + "progress.sav");
-                        stream = File.Open(filename, FileMode.Create);
-                        ProgressData progress = game.CardCollection.GetProgress();
-                        serializer = new XmlSerializer(typeof(ProgressData));
-                        serializer.Serialize(stream, progress);
-                        stream.Close();
+                        using (stream = File.Open(filename, FileMode.Create))
+                        {
+                            ProgressData progress = game.CardCollection.GetProgress();
+                            serializer = new XmlSerializer(typeof(ProgressData));
+                            serializer.Serialize(stream, progress);
+                        }
                         break;
 
                     case Operation.LoadChart:
@@ -127,11 +129,12 @@ namespace Creed_Arena.Storage
                         }
                         else
                         {
-                            stream = File.Open(filename, FileMode.Open);
-                            serializer = new XmlSerializer(typeof(ChartData));
-                            ChartData cdata = (ChartData)serializer.Deserialize(stream);
-                            game.Chart.SetData(cdata);
-                            stream.Close();
+                            using (stream = File.Open(filename, FileMode.Open))
+                            {
+                                serializer = new XmlSerializer(typeof(ChartData));
+                                ChartData cdata = (ChartData)serializer.Deserialize(stream);
+                                game.Chart.SetData(cdata);
+                            }
                         }
                         break;
 
@@ -144,17 +147,21 @@ namespace Creed_Arena.Storage
                         else
                         {
                             filename = Path.Combine(root, prefix + "chart.sav");
-                            stream = File.Open(filename, FileMode.Create);
-                            ChartData chart = game.Chart.GetData();
-                            serializer = new XmlSerializer(typeof(ChartData));
-                            serializer.Serialize(stream, chart);
-                            stream.Close();
+                            using (stream = File.Open(filename, FileMode.Create))
+                            {
+                                ChartData chart = game.Chart.GetData();
+                                serializer = new XmlSerializer(typeof(ChartData));
+                                serializer.Serialize(stream, chart);
+                            }
                         }
                         break;
                 }
             }
             catch (Exception)
             {
+                // A chart that can't be read is made anew, as a missing one is.
+                if (operation == Operation.LoadChart)
+                    MakeChart();
             }
         }
 
