@@ -341,8 +341,8 @@ namespace Creed_Arena
             ready = allready;
             // This runs only on the transition from not-ready to ready. oldReady stops the
             // countdown or quick start, and the GamerJoined subscription, from happening again
-            // each tick. Initialize resets it, and the subscription is added again on each such
-            // transition.
+            // each tick. Initialize resets it; the subscription is removed before it is added
+            // again, so it is held once.
             if (ready && !oldReady)
             {
                 if (LateJoiner)
@@ -353,6 +353,7 @@ namespace Creed_Arena
                 else if (!(game.Challenge is Collect))
                     game.Crowds.RegisterCountdownStart();
 
+                NetworkSession.GamerJoined -= this.AddLatePlayer;
                 NetworkSession.GamerJoined += this.AddLatePlayer;
             }
             oldReady = ready;
@@ -656,7 +657,8 @@ namespace Creed_Arena
                         byte hitterId = PacketReader.ReadByte();
                         // The sender's death is counted even when the killer is unknown. A kill is
                         // credited only to a different, known actor, so a self-kill adds no kill.
-                        Actor hitter = (NetworkSession.FindGamerById(hitterId).Tag as Actor);
+                        NetworkGamer hitterGamer = NetworkSession.FindGamerById(hitterId);
+                        Actor hitter = hitterGamer == null ? null : hitterGamer.Tag as Actor;
                         if (hitter != null && hitter != sender.Tag as Actor)
                             hitter.Player.Kills++;
                         Debug.WriteLine("Received frag message while loading");

@@ -135,7 +135,7 @@ namespace Creed_Arena.Actors
         }
 
 
-        void DoPredictedMovement(float dt, float animSpeed)
+        void DoPredictedMovement(float dt, ref float animSpeed)
         {
             if (game.Challenge.StartedVictory)
                 return;
@@ -202,7 +202,7 @@ namespace Creed_Arena.Actors
             this.dt = dt;
 
             if (blasting <= 0)
-                DoPredictedMovement(dt, animSpeed);
+                DoPredictedMovement(dt, ref animSpeed);
             else
                 UpdateBlast();
 
@@ -340,24 +340,28 @@ namespace Creed_Arena.Actors
                         Debug.WriteLine("remote "
                             + Player.Name + " CREATE WEAPON gunID=" + gunId + " ");
 
+                        // A gun already known by this ID is moved instead of made again.
+                        gun = null;
                         foreach (Gun g in game.Scene.Guns)
                         {
                             if (g.ID == gunId)
                             {
+                                gun = g;
                                 break;
                             }
                         }
 
-                        switch (gunType)
-                        {
-                            case 0: gun = game.Scene.GetRecycledGun<Club>(); break;
-                            case 1: gun = game.Scene.GetRecycledGun<Keg>(); break;
-                            case 2: gun = game.Scene.GetRecycledGun<Launcher>(); break;
-                            case 3: gun = game.Scene.GetRecycledGun<Lightning>(); break;
-                            case 4: gun = game.Scene.GetRecycledGun<PlasmaCannon>(); break;
-                            case 5: gun = game.Scene.GetRecycledGun<Rifle>(); break;
-                            case 6: gun = game.Scene.GetRecycledGun<Shotgun>(); break;
-                        }
+                        if (gun == null)
+                            switch (gunType)
+                            {
+                                case 0: gun = game.Scene.GetRecycledGun<Club>(); break;
+                                case 1: gun = game.Scene.GetRecycledGun<Keg>(); break;
+                                case 2: gun = game.Scene.GetRecycledGun<Launcher>(); break;
+                                case 3: gun = game.Scene.GetRecycledGun<Lightning>(); break;
+                                case 4: gun = game.Scene.GetRecycledGun<PlasmaCannon>(); break;
+                                case 5: gun = game.Scene.GetRecycledGun<Rifle>(); break;
+                                case 6: gun = game.Scene.GetRecycledGun<Shotgun>(); break;
+                            }
 
                         if (gun == null)
                         {

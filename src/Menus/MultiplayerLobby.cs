@@ -199,6 +199,13 @@ namespace Creed_Arena.Menus
                 CreateErrorMsg(e);
                 return;
             }
+            // A cancel during the join leaves a live session that Cancel disposes.
+            if (!startedNetworking)
+            {
+                LIVESearch = null;
+                Cancel();
+                return;
+            }
 
             // Here only errorMessage and status are set; no message box is shown, so the lobby
             // stays on screen displaying the message.
@@ -305,9 +312,10 @@ namespace Creed_Arena.Menus
         void SessionEndedEventHandler(object sender, NetworkSessionEndedEventArgs e)
         {
             errorMessage = e.EndReason.ToString();
-            // Disposing makes CheckForStartGame skip the session and lets StartNetworking begin a
-            // new search on the next call.
+            // Disposing makes CheckForStartGame skip the session, and clearing startedNetworking
+            // lets Update call StartNetworking to begin a new search.
             networkSession.Dispose();
+            startedNetworking = false;
         }
         /// <summary>
         /// Called every frame until networking starts. While a call is pending it does nothing; an
@@ -467,8 +475,10 @@ namespace Creed_Arena.Menus
                 NetworkGamer gamer = q.Multiplayer.NetworkSession.FindGamerById(playerID);
                 if (gamer == null || gamer.HasLeftSession)
                 {
-                    // The kills and deaths bytes of a skipped gamer are not consumed, so the reads
-                    // after it come from the wrong position.
+                    // The kills and deaths bytes of a skipped gamer are read past, so the reads
+                    // after it stay in line.
+                    reader.ReadByte();
+                    reader.ReadByte();
                     continue;
                 }
                 Player player = q.Multiplayer.AddPlayer(gamer, team, teamCount);
