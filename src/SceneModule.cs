@@ -340,9 +340,9 @@ namespace Creed_Arena
         public void AddCollisionPolys(ModelMesh mesh, int which)
         {
             if (which == -1)
-                Collisions.Helper.AddCollisionPolys(mesh, octtree);
+                Helper.AddCollisionPolys(mesh, octtree);
             else
-                Collisions.Helper.AddCollisionPolys(mesh, MovingParts[which]);
+                Helper.AddCollisionPolys(mesh, MovingParts[which]);
         }
 
         /// <summary>
@@ -356,12 +356,12 @@ namespace Creed_Arena
 
             Vector3? lastCollide = octtree.Collision(bb, direction);
 
-            Collisions.Helper.AdjustScore(lastCollide, direction, ref collisionScore, ref collision);
+            Helper.AdjustScore(lastCollide, direction, ref collisionScore, ref collision);
 
             foreach (MovingPart m in MovingParts)
             {
                 lastCollide = m.Collision(bb, direction);
-                Collisions.Helper.AdjustScore(lastCollide, direction, ref collisionScore, ref collision);
+                Helper.AdjustScore(lastCollide, direction, ref collisionScore, ref collision);
             }
 
             return collision;
@@ -374,12 +374,12 @@ namespace Creed_Arena
 
             Vector3? lastCollide = octtree.Collision(ray);
 
-            Collisions.Helper.AdjustScore(lastCollide, ray.Direction, ref collisionScore, ref collision);
+            Helper.AdjustScore(lastCollide, ray.Direction, ref collisionScore, ref collision);
 
             foreach (MovingPart m in MovingParts)
             {
                 lastCollide = m.Collision(ray);
-                Collisions.Helper.AdjustScore(lastCollide, ray.Direction, ref collisionScore, ref collision);
+                Helper.AdjustScore(lastCollide, ray.Direction, ref collisionScore, ref collision);
             }
 
             return collision;
@@ -417,8 +417,8 @@ namespace Creed_Arena
                 max.Y = Math.Min(bb.Max.Y, a.BodyHitBox.Max.Y);
                 max.Z = Math.Min(bb.Max.Z, a.BodyHitBox.Max.Z);
 
-                Collisions.Helper.AdjustScore(min, direction, ref collisionScore, ref collision);
-                Collisions.Helper.AdjustScore(max, direction, ref collisionScore, ref collision);
+                Helper.AdjustScore(min, direction, ref collisionScore, ref collision);
+                Helper.AdjustScore(max, direction, ref collisionScore, ref collision);
             }
 
             return collision;
@@ -488,11 +488,11 @@ namespace Creed_Arena
 
             Vector3? col = CollisionActor(bb, direction, thisActor);
 
-            Collisions.Helper.AdjustScore(col, direction, ref collisionScore, ref collision);
+            Helper.AdjustScore(col, direction, ref collisionScore, ref collision);
 
             col = Collision(bb, direction);
 
-            Collisions.Helper.AdjustScore(col, direction, ref collisionScore, ref collision);
+            Helper.AdjustScore(col, direction, ref collisionScore, ref collision);
 
             return collision;
         }

@@ -3,11 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Creed_Arena.Collisions;
 
-namespace Creed_Arena.Collisions {
-    // SceneModule and AIBarrier name it Collisions.Helper; Octtree finds it here.
-    class Helper : Creed_Arena.Helper { }
-}
-
 namespace Creed_Arena {
     class Helper {
         public static Vector3 Rot2Dir(float rot) {

@@ -15,7 +15,7 @@ namespace Creed_Arena.LevelParts
 		public void AddPolys(ModelMesh mesh)
 		{
 			// Filled from the mesh once; the barrier never moves, so its offset stays zero.
-			Collisions.Helper.AddCollisionPolys(mesh, this);
+			Helper.AddCollisionPolys(mesh, this);
 		}
 
 		public Vector3? CheckBlock(BoundingBox bb, Vector3 dir)
