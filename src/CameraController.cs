@@ -663,7 +663,7 @@ namespace Creed_Arena
 
 				// The angle step is eased, then capped at 0.01 rad a frame, except for 500 ms
 				// after a death or teleport, when the camera may swing freely.
-				float angle2 = MathHelper.WrapAngle(wantedAngle - currentAngle) * speed;
+				float angleStep = MathHelper.WrapAngle(wantedAngle - currentAngle) * speed;
 				float maxSpeed = 0.01f;
 
 				if (!game.TwoPlayer)
@@ -684,16 +684,16 @@ namespace Creed_Arena
 				}
 
 				if (!teleMove)
-					angle2 = Math.Max(-maxSpeed, Math.Min(maxSpeed, angle2));
+					angleStep = Math.Max(-maxSpeed, Math.Min(maxSpeed, angleStep));
 
-				float angle3 = currentAngle + angle2;
+				float newAngle = currentAngle + angleStep;
 
 				float height = currentHeight + (wantedHeight - currentHeight) * speed;
 				float dist = currentDist + (wantedDist - currentDist) * speed;
 
 				double A = Math.Asin(height / dist);
 				float angleDist = dist * (float)Math.Cos(A);
-				wantedPos = Helper.Rot2Dir(angle3) * angleDist + Vector3.Up * height + circleCenter;
+				wantedPos = Helper.Rot2Dir(newAngle) * angleDist + Vector3.Up * height + circleCenter;
 
 				wantedTarg = camera.Target + (wantedTarg - camera.Target) * speed;
 			}

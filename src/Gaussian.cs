@@ -114,22 +114,22 @@ namespace Creed_Arena
 
             // Pass 0 is the horizontal pass; the VSM path reuses pass 0 for the vertical pass too,
             // other techniques move on to pass 1.
-            int tech = 0;
+            int pass = 0;
 
             spriteBatch.Begin();
             blurEffect.Begin();
-            blurEffect.CurrentTechnique.Passes[tech].Begin();
+            blurEffect.CurrentTechnique.Passes[pass].Begin();
 
             spriteBatch.Draw(source, x, y, width, height);
 
-            blurEffect.CurrentTechnique.Passes[tech].End();
+            blurEffect.CurrentTechnique.Passes[pass].End();
             blurEffect.End();
             spriteBatch.End();
 
 
             // Pass 2 - Draw from interim into target, using a
             // vertical blur effect.
-            if (!vsm) tech++;
+            if (!vsm) pass++;
             // The vertical step uses the source height, which assumes interim has the same size as
             // the source.
             SetBlurEffectParameters(0, 1.0f / (float)source.Height);
@@ -138,11 +138,11 @@ namespace Creed_Arena
 
             spriteBatch.Begin();
             blurEffect.Begin();
-            blurEffect.CurrentTechnique.Passes[tech].Begin();
+            blurEffect.CurrentTechnique.Passes[pass].Begin();
 
             spriteBatch.Draw(interim.GetTexture());
 
-            blurEffect.CurrentTechnique.Passes[tech].End();
+            blurEffect.CurrentTechnique.Passes[pass].End();
             blurEffect.End();
             spriteBatch.End();
 

@@ -102,7 +102,7 @@ namespace Creed_Arena
 			AIBarriers = new List<AIBarrier>();
 			// Counts collision slots handed to moving parts, so each lift, door, wall or keg zone
 			// gets its own index in creation order.
-			var matUpto = 0;
+			var movingPartUpto = 0;
 			// Name prefixes are checked in order and the first moving-part match wins, so a mesh
 			// named with both "L_" and "D_" becomes only a lift.
 			foreach (var mesh in model.Model.Meshes)
@@ -122,8 +122,8 @@ namespace Creed_Arena
 					game.Scene.MovingParts.Add(lift);
 					Lifts.Add(lift);
 					// collisions for that matter
-					game.Scene.AddCollisionPolys(mesh, matUpto);
-					matUpto++;
+					game.Scene.AddCollisionPolys(mesh, movingPartUpto);
+					movingPartUpto++;
 					continue;
 				}
 				if (mesh.Name.Contains("D_"))
@@ -132,8 +132,8 @@ namespace Creed_Arena
 					var door = new Door(mesh.BoundingSphere.Center, mesh.BoundingSphere.Radius);
 					game.Scene.MovingParts.Add(door);
 					doors.Add(door);
-					game.Scene.AddCollisionPolys(mesh, matUpto);
-					matUpto++;
+					game.Scene.AddCollisionPolys(mesh, movingPartUpto);
+					movingPartUpto++;
 					continue;
 				}
 				if (mesh.Name.Contains("W_"))
@@ -142,8 +142,8 @@ namespace Creed_Arena
 					var wall = new Wall(mesh.BoundingSphere.Center, mesh.BoundingSphere.Radius);
 					game.Scene.MovingParts.Add(wall);
 					walls.Add(wall);
-					game.Scene.AddCollisionPolys(mesh, matUpto);
-					matUpto++;
+					game.Scene.AddCollisionPolys(mesh, movingPartUpto);
+					movingPartUpto++;
 					continue;
 				}
 				if (mesh.Name.Contains("K_"))
@@ -152,8 +152,8 @@ namespace Creed_Arena
 					var kz = new KegZone(game, mesh.BoundingSphere.Center, mesh.BoundingSphere.Radius);
 					game.Scene.MovingParts.Add(kz);
 					KegZones.Add(kz);
-					game.Scene.AddCollisionPolys(mesh, matUpto);
-					matUpto++;
+					game.Scene.AddCollisionPolys(mesh, movingPartUpto);
+					movingPartUpto++;
 					continue;
 				}
 				// AI barrier

@@ -459,24 +459,24 @@ namespace Creed_Arena
             if (actorCollision != null)
                 actorDist = Vector3.Distance(ray.Position, (Vector3)actorCollision);
 
-            Vector3? cstCollision = Collision(ray);
-            float? csgDist = null;
-            if (cstCollision != null)
-                csgDist = Vector3.Distance(ray.Position, (Vector3)cstCollision);
+            Vector3? levelCollision = Collision(ray);
+            float? levelDist = null;
+            if (levelCollision != null)
+                levelDist = Vector3.Distance(ray.Position, (Vector3)levelCollision);
 
             // Returns whichever hit is closer to the ray origin, actor or level, or null when
             // neither is hit.
-            if (actorDist != null && csgDist != null)
+            if (actorDist != null && levelDist != null)
             {
-                if ((float)actorDist < (float)csgDist)
+                if ((float)actorDist < (float)levelDist)
                     return actorCollision;
                 else
-                    return cstCollision;
+                    return levelCollision;
             }
             else if (actorDist != null)
                 return actorCollision;
-            else if (csgDist != null)
-                return cstCollision;
+            else if (levelDist != null)
+                return levelCollision;
 
             return null;
         }

@@ -48,11 +48,11 @@ namespace Creed_Arena.Collisions
                 Vector3? inter = prim.Intersects(bb, direction);
                 if (inter.HasValue)
                 {
-                    float f = Vector3.Dot(inter.Value, -direction);
-                    if (f > most || !intersect.HasValue)
+                    float score = Vector3.Dot(inter.Value, -direction);
+                    if (score > most || !intersect.HasValue)
                     {
                         intersect = inter;
-                        most = f;
+                        most = score;
                     }
                 }
             }
@@ -72,11 +72,11 @@ namespace Creed_Arena.Collisions
                     if (float.IsNaN(inter.Value.X))
                         throw new OutOfMemoryException();
 
-                    float f = Vector3.Dot(inter.Value, -ray.Direction);
-                    if (f > most || !intersect.HasValue)
+                    float score = Vector3.Dot(inter.Value, -ray.Direction);
+                    if (score > most || !intersect.HasValue)
                     {
                         intersect = inter;
-                        most = f;
+                        most = score;
                     }
                 }
             }

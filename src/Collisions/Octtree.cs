@@ -173,14 +173,14 @@ namespace Creed_Arena.Collisions
         {
             Vector3? result = null;
             float score = 0;
-            Vector3 vect = ray.Position;
+            Vector3 point = ray.Position;
             bool done = false;
             Box lastBox = null;
             while(!done)
             {
-                int x = CalcX(vect.X);
-                int y = CalcY(vect.Y);
-                int z = CalcZ(vect.Z);
+                int x = CalcX(point.X);
+                int y = CalcY(point.Y);
+                int z = CalcZ(point.Z);
 
                 Box curBox = boxes[x, y, z];
                 // Consecutive steps often land in the same box, so each box is tested only once in
@@ -201,14 +201,14 @@ namespace Creed_Arena.Collisions
                 }
                 
                 
-                vect = vect + ray.Direction;
+                point = point + ray.Direction;
                 // The march ends once the point leaves the grid extent of ±(count*size)/2 on any
                 // axis.
-                if (vect.X < (-width * size) / 2 || vect.X > (width * size) / 2)
+                if (point.X < (-width * size) / 2 || point.X > (width * size) / 2)
                     done = true;
-                if (vect.Y < (-height * size) / 2 || vect.Y > (height * size) / 2)
+                if (point.Y < (-height * size) / 2 || point.Y > (height * size) / 2)
                     done = true;
-                if (vect.Z < (-depth * size) / 2 || vect.Z > (depth * size) / 2)
+                if (point.Z < (-depth * size) / 2 || point.Z > (depth * size) / 2)
                     done = true;
 
                 // The first box that yields a hit ends the march, since boxes are visited roughly
