@@ -158,9 +158,6 @@ namespace Creed_Arena
 
 		public void Update(float dt)
 		{
-			// Declared and never read.
-			float angleDiff = 20;
-			
 			Vector3 targetDir = Vector3.Zero;
 			if (actorTarget != null)
 				targetDir = Helper.Rot2Dir(actorTarget.Rotation);
@@ -496,9 +493,8 @@ namespace Creed_Arena
 					wantedAngle = Helper.Dir2Rot(dir);
 				}
 
-				float bigDist = dist;
 				// A distance of 20 gives a height of 19 and a wanted distance of 34.
-				float height = 15 + Math.Max(0, bigDist - 10) * 0.4f;
+				float height = 15 + Math.Max(0, dist - 10) * 0.4f;
 				wantedDist = 15 + height;
 
 				// With the camera on the far side from the pair's midpoint, the orbit shrinks so

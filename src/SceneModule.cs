@@ -398,9 +398,7 @@ namespace Creed_Arena
                 if (a.Dead)
                     continue;
 
-                bool col = bb.Intersects(a.BodyBox);
-
-                if (!col)
+                if (!bb.Intersects(a.BodyBox))
                     continue;
 
                 // Corners of the overlap between bb and the actor's hit box, each scored as a
@@ -501,9 +499,6 @@ namespace Creed_Arena
         {
             Vector3? collision = null;
             float collisionScore = 0;
-
-            // centre is never used.
-            Vector3 centre = (bb.Min + bb.Max) / 2;
 
             foreach (AIBarrier b in Level.AIBarriers)
             {

@@ -28,7 +28,6 @@ namespace Creed_Arena
             skyboxEffect.CurrentTechnique = skyboxEffect.Techniques["Skybox"];
 
             skyboxTexture = game.Content.Load<TextureCube>("Textures\\lake");
-            SurfaceFormat format = skyboxTexture.Format;
 
             skyboxModel = game.Content.Load<Model>("Models\\Skybox");
         }
