@@ -110,7 +110,7 @@ namespace Creed_Arena
 
             // Offsets are in texture coordinates, so one texel step is 1/width; a 512-wide source
             // gives dx = 1/512.
-            SetBlurEffectParameters(1.0f / (float)source.Width, 0);
+            SetBlurEffectParameters(1.0f / source.Width, 0);
 
             // Pass 0 is the horizontal pass; the VSM path reuses pass 0 for the vertical pass too,
             // other techniques move on to pass 1.
@@ -132,7 +132,7 @@ namespace Creed_Arena
             if (!vsm) pass++;
             // The vertical step uses the source height, which assumes interim has the same size as
             // the source.
-            SetBlurEffectParameters(0, 1.0f / (float)source.Height);
+            SetBlurEffectParameters(0, 1.0f / source.Height);
 
             graphicsDevice.SetRenderTarget(0, target);
 
