@@ -115,7 +115,7 @@ namespace Creed_Arena {
                     Challenges.Survival challenge = (Challenges.Survival)game.Challenge;
                     // Lives are compared with an expected count that falls by 0.75 per round:
                     // round 2 expects Math.Round(2.5) = 2, since Math.Round rounds halves to even.
-                    score = (float)challenge.Lives - (float)Math.Round((4f - (float)((Challenges.Survival)game.Challenge).RoundNum * 0.75f));
+                    score = (float)challenge.Lives - (float)Math.Round((4f - (float)challenge.RoundNum * 0.75f));
                     levelModifierFactor = 0.02f;
                 }
                 else if (game.Challenge is Challenges.Popularity) {

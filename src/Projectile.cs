@@ -84,7 +84,7 @@ namespace Creed_Arena
                     if (hit != null && hit < reach)
                     {
                         InflictDamage(a);
-                        Ray.Position += Ray.Direction * (float)hit.Value;
+                        Ray.Position += Ray.Direction * hit.Value;
                         Die(Ray.Position);
                         return;
                     }
@@ -92,7 +92,7 @@ namespace Creed_Arena
 
                 if (collision != null && collision < frameVelocity)
                 {
-                    Ray.Position += Ray.Direction * (float)collision.Value;
+                    Ray.Position += Ray.Direction * collision.Value;
                     Die(Ray.Position);
                     HitScenery(end.Value.Center);
 

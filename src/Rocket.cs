@@ -129,8 +129,8 @@ namespace Creed_Arena
 					Vector2 xz1 = new Vector2( Ray.Direction.X, Ray.Direction.Z );
 					// Pitch from the vertical component and yaw from the horizontal direction turn
 					// the rocket model along its flight path.
-					Matrix rot = Matrix.CreateRotationZ( (float)Math.Atan2( (double)Ray.Direction.Y, (double)xz1.Length() ) )
-						* Matrix.CreateRotationY( -(float)Math.Atan2( (double)Ray.Direction.Z, (double)Ray.Direction.X ) )
+					Matrix rot = Matrix.CreateRotationZ( (float)Math.Atan2( Ray.Direction.Y, xz1.Length() ) )
+						* Matrix.CreateRotationY( -(float)Math.Atan2( Ray.Direction.Z, Ray.Direction.X ) )
 						* Matrix.CreateTranslation( Ray.Position );
 
 					effect.World = rot;

@@ -201,7 +201,7 @@ namespace Creed_Arena.Actors
 				// All flags go into one byte; the last two slots are spare.
 				byte bitpacked = game.Multiplayer.Compact( shooting, gunStop, shoot, running, rampage, isTarget, false, false );
 
-				packetWriter.Write( (byte)bitpacked );
+				packetWriter.Write( bitpacked );
 				shot = false;
 
 				// If enemy is within range, write target position aswell
@@ -238,7 +238,7 @@ namespace Creed_Arena.Actors
 
 				// The killer must have a network gamer, or this throws.
 				byte killerId = game.Multiplayer.GetNetworkGamer( killer ).Id;
-				packetWriter.Write( (byte)killerId );
+				packetWriter.Write( killerId );
 
 				gamer.SendData( packetWriter, SendDataOptions.ReliableInOrder );
 				
@@ -387,7 +387,7 @@ namespace Creed_Arena.Actors
 				packetWriter.Write( (byte)liftId );				// Lift id (ordering index of level)
 				packetWriter.Write( (byte)status );				// Lift status
 				// Speed is full precision, not packed.
-				packetWriter.Write( (float)speed );				// Lift speed
+				packetWriter.Write( speed );				// Lift speed
 
 				gamer.SendData( packetWriter, SendDataOptions.Reliable );
 			}

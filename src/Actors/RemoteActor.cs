@@ -264,9 +264,9 @@ namespace Creed_Arena.Actors
         public void MakeReady()
         {
             Debug.WriteLine("RECEIEVED: " + Player.Name + " is ready");
-            if (((CreedArena)game).Multiplayer.NetworkSession.IsHost)
-                ((CreedArena)game).Multiplayer.InitiatePlayer
-                    (((CreedArena)game).Multiplayer.GetNetworkGamer(this));
+            if (game.Multiplayer.NetworkSession.IsHost)
+                game.Multiplayer.InitiatePlayer
+                    (game.Multiplayer.GetNetworkGamer(this));
 
             Ready = true;
         }
@@ -314,7 +314,7 @@ namespace Creed_Arena.Actors
 
                         NetworkGamer aggressorGamer = null;
                         if (aggressorId != 255)
-                            aggressorGamer = ((CreedArena)game).Multiplayer.NetworkSession.FindGamerById(aggressorId);
+                            aggressorGamer = game.Multiplayer.NetworkSession.FindGamerById(aggressorId);
 
                         if (aggressorGamer != null)
                         {
@@ -393,7 +393,7 @@ namespace Creed_Arena.Actors
                             break;
                         }
 
-                        NetworkGamer gamer = ((CreedArena)game).Multiplayer.NetworkSession.FindGamerById(playerId);
+                        NetworkGamer gamer = game.Multiplayer.NetworkSession.FindGamerById(playerId);
 
                         if (gamer == null)
                         {
@@ -495,7 +495,7 @@ namespace Creed_Arena.Actors
                     case PacketType.ReadyPlayer:
                         break;
                     case PacketType.Score:
-                        ((CreedArena)game).Storage.ReceiveScore(reader);
+                        game.Storage.ReceiveScore(reader);
                         break;
                     default:
                         throw new InvalidOperationException();
@@ -618,7 +618,7 @@ namespace Creed_Arena.Actors
                 shootOffset = ReadPackedVector3();
                 // Read target player
                 byte targetId = reader.ReadByte();
-                NetworkGamer target = ((CreedArena)game).Multiplayer.NetworkSession.FindGamerById(targetId);
+                NetworkGamer target = game.Multiplayer.NetworkSession.FindGamerById(targetId);
                 if(target != null)
                     shootOffsetTarget = (Actor)target.Tag;
             }

@@ -168,7 +168,7 @@ namespace Creed_Arena.Players
                     continue;
 
                 float? intrs = ray.Intersects(a.BodyHitBox);
-                if (intrs.HasValue && (float)intrs.Value < dist)
+                if (intrs.HasValue && intrs.Value < dist)
                     return false;
             }
 
