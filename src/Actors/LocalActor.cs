@@ -144,7 +144,7 @@ namespace Creed_Arena.Actors
 			lock( packetWriter )
 			{
 				// Signifies data packet (Only 5 bits available for stuffing though!)
-				packetWriter.Write( (byte)0 );
+				packetWriter.Write( (byte)PacketType.Status );
 
 				// Time
 				float time = (float)gameTime.TotalRealTime.TotalSeconds;
@@ -234,7 +234,7 @@ namespace Creed_Arena.Actors
 		{
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)1 );
+				packetWriter.Write( (byte)PacketType.Death );
 
 				// The killer must have a network gamer, or this throws.
 				byte killerId = game.Multiplayer.GetNetworkGamer( killer ).Id;
@@ -251,7 +251,7 @@ namespace Creed_Arena.Actors
 		{
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)13 );
+				packetWriter.Write( (byte)PacketType.TeamList );
 				// Count and each gamer's values are cast to bytes, so kills or deaths above 255
 				// wrap.
 				packetWriter.Write( (byte)game.Multiplayer.NetworkSession.AllGamers.Count );
@@ -276,11 +276,11 @@ namespace Creed_Arena.Actors
 		public void SendMsgRemoveWeapon( LocalNetworkGamer gamer, Gun gun )
 		{
 			// 65535 is the unassigned ID; a gun never announced has nothing to remove remotely.
-			if( gun.ID == 65535 ) return;				// This gun has not been sent yet
+			if( gun.ID == ushort.MaxValue ) return;				// This gun has not been sent yet
 
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)12 );				// Signify a remove weapon message
+				packetWriter.Write( (byte)PacketType.GunRemove );				// Signify a remove weapon message
 				packetWriter.Write( gun.ID );				// Send gun ID
 
 				gamer.SendData( packetWriter, SendDataOptions.ReliableInOrder );
@@ -292,7 +292,7 @@ namespace Creed_Arena.Actors
 		{
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)10 );				// Signify a move weapon message
+				packetWriter.Write( (byte)PacketType.GunMove );				// Signify a move weapon message
 				packetWriter.Write( gun.ID );				// Send gun ID
 
 				// Send position packed into half floats
@@ -318,7 +318,7 @@ namespace Creed_Arena.Actors
 			if( gun is Lightning ) sendType = 3; if( gun is PlasmaCannon ) sendType = 4; if( gun is Rifle ) sendType = 5;
 			if( gun is Shotgun ) sendType = 6;
 
-			if( gun.ID == 65535 ) // Gun has not been sent, give it an ID
+			if( gun.ID == ushort.MaxValue ) // Gun has not been sent, give it an ID
 			{
 				// Random IDs can collide between guns, and Random(65536) can yield 65535, which
 				// reads as unassigned.
@@ -327,7 +327,7 @@ namespace Creed_Arena.Actors
 
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)2 );					// Signify gun appear message
+				packetWriter.Write( (byte)PacketType.GunDrop );					// Signify gun appear message
 				packetWriter.Write( (byte)sendType );			// Gun type
 				packetWriter.Write( gun.ID );					// Send gun ID
 				// Creation sends a full-precision position, unlike move messages, which use packed
@@ -348,7 +348,7 @@ namespace Creed_Arena.Actors
 
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)3 );					// Signify gun pickup message
+				packetWriter.Write( (byte)PacketType.GunTake );					// Signify gun pickup message
 				packetWriter.Write( target.Id );				// Gamer ID pickup actor
 				packetWriter.Write( gun.ID );					// Send gun ID
 
@@ -364,7 +364,7 @@ namespace Creed_Arena.Actors
 
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)4 );					// Signify melee hit message
+				packetWriter.Write( (byte)PacketType.MeleeDamage );					// Signify melee hit message
 				packetWriter.Write( target.Id );				// Gamer ID hit
 				// Damage is truncated to whole points.
 				packetWriter.Write( (ushort)damage );			// Damage received
@@ -383,7 +383,7 @@ namespace Creed_Arena.Actors
 				int liftId = game.Scene.Level.Lifts.IndexOf( lift );
 				if( liftId == -1 ) return;
 
-				packetWriter.Write( (byte)11 );					// Signify lift move message
+				packetWriter.Write( (byte)PacketType.LiftUpdate );					// Signify lift move message
 				packetWriter.Write( (byte)liftId );				// Lift id (ordering index of level)
 				packetWriter.Write( (byte)status );				// Lift status
 				// Speed is full precision, not packed.
@@ -398,7 +398,7 @@ namespace Creed_Arena.Actors
 		{
 			lock( packetWriter )
 			{
-				packetWriter.Write( (byte)14 );					// Signify ready message
+				packetWriter.Write( (byte)PacketType.ReadyPlayer );					// Signify ready message
 				gamer.SendData( packetWriter, SendDataOptions.ReliableInOrder );
 				
 				System.Diagnostics.Debug.WriteLine( "SENT: " + ((Actor)gamer.Tag).Player.Name + " is ready" );
