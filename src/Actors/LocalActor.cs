@@ -67,8 +67,8 @@ namespace Creed_Arena.Actors
 			{
 				case "die":
 					// Tell other players this actor has been killed
-					LocalNetworkGamer stateMachineGamer = (LocalNetworkGamer)game.Multiplayer.GetNetworkGamer( this );
-					SendMsgKilled( stateMachineGamer, lastAggressor );
+					LocalNetworkGamer localGamer = (LocalNetworkGamer)game.Multiplayer.GetNetworkGamer( this );
+					SendMsgKilled( localGamer, lastAggressor );
 					base.Action( action );
 					break;
 				case "victory":
@@ -158,10 +158,10 @@ namespace Creed_Arena.Actors
 				WritePacked( rotation );
 				WritePacked( Helper.Dir2Rot( WantedMoveDirection ) );
 
-				float gunSyncVal = 0.0f;
+				float gunAim = 0.0f;
 				// Gun can be swapped from elsewhere, so it is read under GunLock.
-				lock( GunLock ) if( this.gun != null ) gunSyncVal = this.gun.VerticalAim;
-				WritePacked( gunSyncVal );
+				lock( GunLock ) if( this.gun != null ) gunAim = this.gun.VerticalAim;
+				WritePacked( gunAim );
 
 				// Write health
 				packetWriter.Write( (byte)life );
@@ -170,7 +170,7 @@ namespace Creed_Arena.Actors
 				packetWriter.Write( (short)game.Crowds.Fans[game.Players.IndexOf( Player )] );
 				
 				// Write some info compactly into a byte..
-				bool shoot = CurrentAction == "melee";
+				bool melee = CurrentAction == "melee";
 				// Running means a move is wanted and the feet are not blocked.
 				bool running = WantedMoveDirection.Length() > 0.0f && !FootBlock;
 				bool rampage = rampageMult > 1.0f;
@@ -199,7 +199,7 @@ namespace Creed_Arena.Actors
 				shootOff = false;  shootOn = false;	// Shoot turned off?
 
 				// All flags go into one byte; the last two slots are spare.
-				byte bitpacked = game.Multiplayer.Compact( shooting, gunStop, shoot, running, rampage, isTarget, false, false );
+				byte bitpacked = game.Multiplayer.Compact( shooting, gunStop, melee, running, rampage, isTarget, false, false );
 
 				packetWriter.Write( bitpacked );
 				shot = false;

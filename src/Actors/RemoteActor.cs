@@ -606,11 +606,11 @@ namespace Creed_Arena.Actors
             game.Crowds.UpdateFanCount(playerId, fans);
 
             byte miscInfo = reader.ReadByte();
-            bool shoot, newMelee, teleported;
-            bool dash, shouldShowWall;
+            bool shoot, newMelee, gunStop;
+            bool spare1, spare2;
 
-            game.Multiplayer.Extract(miscInfo, out shoot, out teleported, out newMelee, out running, out rampage,
-                out offsetAim, out dash, out shouldShowWall) ;
+            game.Multiplayer.Extract(miscInfo, out shoot, out gunStop, out newMelee, out running, out rampage,
+                out offsetAim, out spare1, out spare2) ;
 
             if (offsetAim)
             {
@@ -632,9 +632,9 @@ namespace Creed_Arena.Actors
 
                 if (this.gun != null)
                 {
-                    if (!shooting && !shoot && teleported && !game.Challenge.Finished)
+                    if (!shooting && !shoot && gunStop && !game.Challenge.Finished)
                         gun.Shoot();
-                    if (shooting && shoot && teleported)
+                    if (shooting && shoot && gunStop)
                         gun.NoShoot();
                 }
             }
