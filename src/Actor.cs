@@ -864,13 +864,13 @@ namespace Creed_Arena
             currentScale = new Vector3(1f + size * 0.5f,
                                        1f + size * 0.3f,
                                        1f + size * 0.5f);
-            Vector3 normalColor = new Vector3(4f,
+            Vector3 rageColor = new Vector3(4f,
                                               0.3f + 0.0f,
                                               0.3f + 0.0f);
             float sinerp = (float)(Math.Sin(rampageTimer / 50) * 0.5 + 0.5);
             // The colour pulses between white and red. The blend weight (mult - 0.65) is 1.0 at
             // full rampage and shrinks as the rampage fades.
-            Vector3 color = Vector3.Lerp(Vector3.One, normalColor, (rampageMult - 0.65f) * sinerp);
+            Vector3 color = Vector3.Lerp(Vector3.One, rageColor, (rampageMult - 0.65f) * sinerp);
             for (int i = 0; i < materials.Length; i++)
             {
                 materials[i].DiffuseColor = color;

@@ -65,9 +65,9 @@ namespace Creed_Arena
             if (Dead) return;
 
             // A joint camera uses a single view, so the marker is drawn only once.
-            int co = game.Cameras.Length;
-            if (game.Renderer.JointCam) co = 1;
-            for (int i = 0; i < co; i++)
+            int cameraCount = game.Cameras.Length;
+            if (game.Renderer.JointCam) cameraCount = 1;
+            for (int i = 0; i < cameraCount; i++)
             {
                 Camera camera = game.Cameras[i];
                 Vector2 screenPos = game.HUD.ScreenPos(position, i);

@@ -83,11 +83,11 @@ namespace Creed_Arena
             Vector2 flatDir = new Vector2(Ray.Direction.X, Ray.Direction.Z);
             // Pitch from the vertical component against the horizontal length; yaw from the X/Z
             // heading, negated to match the Y-rotation direction.
-            float xRot = (float) Math.Atan2(Ray.Direction.Y, flatDir.Length());
-            float yRot = -(float) Math.Atan2(Ray.Direction.Z, Ray.Direction.X);
+            float pitch = (float) Math.Atan2(Ray.Direction.Y, flatDir.Length());
+            float yaw = -(float) Math.Atan2(Ray.Direction.Z, Ray.Direction.X);
             // The order scale, pitch about Z, yaw about Y, then move means the model's X axis must
             // be its long axis.
-            Matrix world = Matrix.CreateScale(length * size2Scale, size, size) * Matrix.CreateRotationZ(xRot) * Matrix.CreateRotationY(yRot) * Matrix.CreateTranslation(pos);
+            Matrix world = Matrix.CreateScale(length * size2Scale, size, size) * Matrix.CreateRotationZ(pitch) * Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(pos);
             bulletEffect.Parameters["matWorld"].SetValue(world);
             bulletEffect.Parameters["matVP"].SetValue(camera.ViewProjection);
             bulletEffect.Parameters["exposure"].SetValue(exposure);

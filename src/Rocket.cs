@@ -100,12 +100,12 @@ namespace Creed_Arena
 			{
 				// Falls off linearly from 1 at the centre to 0 at 5 units; at 2.5 units this gives
 				// 100 damage and force 10, and actors past 5 units are skipped.
-				float dSquared = 1.0f - Vector3.Distance( pos, actor.Center ) / 5.0f;
-				float damage = dSquared * 200.0f;
+				float falloff = 1.0f - Vector3.Distance( pos, actor.Center ) / 5.0f;
+				float damage = falloff * 200.0f;
 				if( damage > 0 )
 				{
 					Vector3 dir = Vector3.Normalize( actor.Center - pos );
-					actor.InflictDamage( damage, owner, dir, dSquared * 20.0f, false );
+					actor.InflictDamage( damage, owner, dir, falloff * 20.0f, false );
 					// Every actor in range gets the blast action, including the rocket's owner.
 					actor.Action( "blast" );
 

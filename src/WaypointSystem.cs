@@ -38,12 +38,12 @@ namespace Creed_Arena
             if (!File.Exists(path)) return;
             foreach (string line in File.ReadAllLines(path))
             {
-                string[] f = line.Split(new[] { '#' })[0].Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
-                if (f.Length < 4) continue;
+                string[] fields = line.Split(new[] { '#' })[0].Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length < 4) continue;
                 Waypoint wp = new Waypoint();
-                wp.type = (WaypointType)Enum.Parse(typeof(WaypointType), f[0], true);
-                wp.position = offset + new Vector3(float.Parse(f[1], CultureInfo.InvariantCulture),
-                    float.Parse(f[2], CultureInfo.InvariantCulture), float.Parse(f[3], CultureInfo.InvariantCulture));
+                wp.type = (WaypointType)Enum.Parse(typeof(WaypointType), fields[0], true);
+                wp.position = offset + new Vector3(float.Parse(fields[1], CultureInfo.InvariantCulture),
+                    float.Parse(fields[2], CultureInfo.InvariantCulture), float.Parse(fields[3], CultureInfo.InvariantCulture));
                 if (wp.type == WaypointType.start || routes.Count == 0) routes.Add(new List<Waypoint>());
                 routes[routes.Count - 1].Add(wp);
             }

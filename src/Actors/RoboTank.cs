@@ -142,11 +142,11 @@ namespace Creed_Arena.Actors
 			Rotate( ref newRotation, ref rotation, turnSpeed );
 
 			// Move to collision free position
-			Vector3 newPos = Helper.Rot2Dir( rotation ) * moveSpeed / 1000.0f * dt
+			Vector3 probeOffset = Helper.Rot2Dir( rotation ) * moveSpeed / 1000.0f * dt
 				+ Vector3.Up * stepSize;
 			// Probe box is shifted by one step forward plus stepSize upward, so low steps do not
 			// count as blocking.
-			if( game.Scene.Collision( new BoundingBox( BodyBox.Min + newPos, BodyBox.Max + newPos ), WantedMoveDirection ) == null )
+			if( game.Scene.Collision( new BoundingBox( BodyBox.Min + probeOffset, BodyBox.Max + probeOffset ), WantedMoveDirection ) == null )
 				BodyBlock = false;
 			else
 				BodyBlock = true;

@@ -105,8 +105,8 @@ namespace Creed_Arena.Guns
 
                     // The camera index is taken from the player's position in game.Players, so the
                     // two lists have to stay in the same order.
-                    int player = game.Players.IndexOf(Owner.Player);
-                    game.CameraControllers[player].Shake(.05f);
+                    int playerIndex = game.Players.IndexOf(Owner.Player);
+                    game.CameraControllers[playerIndex].Shake(.05f);
                 }
             }
             else // firing plasma ball

@@ -332,15 +332,15 @@ namespace Creed_Arena.Players
             target = null;
             Vector3 dontCare;
 
-            float temp;
-            Actor foundtarget = FindClosestFrontTarget(out temp, out dontCare, genericDir);
+            float targetDist;
+            Actor foundtarget = FindClosestFrontTarget(out targetDist, out dontCare, genericDir);
             if (foundtarget != null)
                 target = foundtarget;
             else
             {
                 // Without a target in front of the leader, any enemy within 20 units is taken.
-                foundtarget = FindClosestTarget(out temp);
-                if (foundtarget != null && temp < 20)
+                foundtarget = FindClosestTarget(out targetDist);
+                if (foundtarget != null && targetDist < 20)
                     target = foundtarget;
             }
 

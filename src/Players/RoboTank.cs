@@ -51,12 +51,12 @@ namespace Creed_Arena.Players
                         thisActor.WantedMoveDirection = Helper.Rot2Dir(thisActor.Rotation);
                     thisActor.WantedFaceDirection = thisActor.WantedMoveDirection;  
 
-                    float temp = 0;
-                    Vector3 v1 = Vector3.Zero;
-                    Vector3 v2 = Helper.Rot2Dir(thisActor.TurretRotation);
+                    float dist = 0;
+                    Vector3 dir = Vector3.Zero;
+                    Vector3 turretDir = Helper.Rot2Dir(thisActor.TurretRotation);
 
                     // The search uses the turret's facing, not the body's.
-                    target = FindClosestFrontTarget(out temp, out v1, v2);
+                    target = FindClosestFrontTarget(out dist, out dir, turretDir);
                     if (target != null)
                         StartAttack();		
 

@@ -78,11 +78,11 @@ namespace Creed_Arena.Players
             
 
             // See some undead scum? Choke them
-            float d;
-            Vector3 v;
-            target = FindClosestFrontTarget(out d, out v, Helper.Rot2Dir(m.Rotation));
+            float dist;
+            Vector3 dir;
+            target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(m.Rotation));
             // Attacking does not begin while still heading for the route's start point.
-            if (d < 10 && currentWP.type != WaypointType.start)
+            if (dist < 10 && currentWP.type != WaypointType.start)
                 mode = "attack";
         }
 
@@ -127,11 +127,11 @@ namespace Creed_Arena.Players
                 }
                 else if (m.CurrentAction != "turn")
                 {
-                    float d = 0;
+                    float dist = 0;
                     Vector3 dir = Vector3.Zero;
-                    target = FindClosestFrontTarget(out d, out dir, Helper.Rot2Dir(m.Rotation));
+                    target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(m.Rotation));
                     // Sight range scales with difficulty: 10 units per level.
-                    if (d < 10 * difficulty)
+                    if (dist < 10 * difficulty)
                     {
                         mode = "attack";
                         m.Action("roar");
