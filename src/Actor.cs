@@ -865,8 +865,8 @@ namespace Creed_Arena
                                        1f + size * 0.3f,
                                        1f + size * 0.5f);
             Vector3 rageColor = new Vector3(4f,
-                                              0.3f + 0.0f,
-                                              0.3f + 0.0f);
+                                              0.3f,
+                                              0.3f);
             float sinerp = (float)(Math.Sin(rampageTimer / 50) * 0.5 + 0.5);
             // The colour pulses between white and red. The blend weight (mult - 0.65) is 1.0 at
             // full rampage and shrinks as the rampage fades.

@@ -207,14 +207,11 @@ namespace Creed_Arena.Actors
 				// If enemy is within range, write target position aswell
 				if( isTarget )
 				{
-					Vector3 origin = Vector3.Zero;
 					Ray look = new Ray( gun.Position, gun.GetShootDir() );
 					// Sends the offset from the target's centre to the closest point on the aim
 					// ray, so the receiver can rebuild the aim relative to that actor.
 					Vector3 onLook = Helper.ClosestPointOnRay( look, actor.Center );
-					Vector3 diff = onLook - actor.Center;
-					origin = diff;
-					WritePacked( origin );
+					WritePacked( onLook - actor.Center );
 					packetWriter.Write( targetId );
 				}
 
