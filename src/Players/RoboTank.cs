@@ -13,10 +13,9 @@ namespace Creed_Arena.Players
     public class RoboTank : CPUPlayer
     {
         /// <summary>
-        /// This hides the base field with the concrete actor type, so members specific to RoboTank
-        /// can be reached.
+        /// The actor as its concrete type, so members specific to RoboTank can be reached.
         /// </summary>
-        new Creed_Arena.Actors.RoboTank thisActor;
+        Creed_Arena.Actors.RoboTank thisActor;
 
         public RoboTank(CreedArena game, Actor actor, int team)            
             : base(game, actor, team)
