@@ -38,7 +38,7 @@ namespace Creed_Arena.Particles
             {
                 // Dead balls park their sprite far off at (-1000, -1000, -1000) instead of being
                 // removed, keeping the indices aligned.
-                if (balls[i].Dead) spriteArray[i].Position = new Vector3(-1000, -1000, -1000);
+                if (balls[i].Dead) spriteArray[i].Position = Parked;
                 else
                 {
                     balls[i].Update(dt);
