@@ -77,12 +77,12 @@ namespace Creed_Arena
             // The streak is centered half its length behind the head, so it ends at the current
             // position.
             Vector3 pos = Ray.Position - Ray.Direction * (length * .5f);
-            Vector2 v2 = new Vector2(Ray.Direction.X, Ray.Direction.Z);
+            Vector2 flatDir = new Vector2(Ray.Direction.X, Ray.Direction.Z);
 
             // Scale along X, then pitch, then yaw to align X with Direction. The order matters for
             // Matrix multiplication.
             Matrix m = Matrix.CreateScale(length * size2Scale, 1, 1)
-                * Matrix.CreateRotationZ((float)Math.Atan2(Ray.Direction.Y, v2.Length()))
+                * Matrix.CreateRotationZ((float)Math.Atan2(Ray.Direction.Y, flatDir.Length()))
                 * Matrix.CreateRotationY(-(float)Math.Atan2(Ray.Direction.Z, Ray.Direction.X))
                 * Matrix.CreateTranslation(pos);
 
