@@ -448,8 +448,8 @@ namespace Creed_Arena {
             if (game.Scene.GunSpawnPoints.Count > 0) {
                 int index = game.Random(game.Scene.GunSpawnPoints.Count);
                 placement = game.Scene.GunSpawnPoints[index];
-            } else placement = Helper.Rot2Dir(((float)game.Random(628)) / 100.0f)
-                *((float)game.Random(28)) + Vector3.Up * 6;
+            } else placement = Helper.Rot2Dir(game.Random(628) / 100.0f)
+                * game.Random(28) + Vector3.Up * 6;
 
             return placement;
         }

@@ -169,7 +169,7 @@ namespace Creed_Arena.Challenges {
         protected virtual void AddKeg() {
             if (game.NetworkGame && !game.Multiplayer.Host) return; // only server should do this
             // New kegs drop 8 units up, 2 units from the centre in a random direction.
-            Vector3 placement = Helper.Rot2Dir(((float)game.Random(628)) / 100.0f) * 2 + Vector3.Up * 8;
+            Vector3 placement = Helper.Rot2Dir(game.Random(628) / 100.0f) * 2 + Vector3.Up * 8;
             Gun gun = game.Scene.GetRecycledGun<Guns.Keg>();
             gun.Move(placement, Quaternion.Identity);
             game.Multiplayer.BroadcastCreateWeapon(gun);

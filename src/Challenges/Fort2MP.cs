@@ -39,7 +39,7 @@ namespace Creed_Arena.Challenges
         {
             // Random(6282)/1000 gives a finer angle of 0 to 6.281 radians for spawning on a
             // radius-3 ring.
-            float angle = (float)game.Random(6282) / 1000f;
+            float angle = game.Random(6282) / 1000f;
             return Helper.Rot2Dir(angle) * 3f + Vector3.Up * 3f;
         }
         public override void Update(float dt)

@@ -46,7 +46,7 @@ namespace Creed_Arena.Challenges
 
             // Random(628)/100 gives an angle from 0 to 6.27 radians, about one full turn, and the
             // keg lands 4 units from the centre in that direction.
-            Vector3 spawnPos = Helper.Rot2Dir((float)(game.Random(628) / 100f)) * 4;
+            Vector3 spawnPos = Helper.Rot2Dir(game.Random(628) / 100f) * 4;
             Gun keg = new Guns.Keg(game, spawnPos);
             game.Multiplayer.BroadcastCreateWeapon(keg);
         }

@@ -62,14 +62,14 @@ namespace Creed_Arena.Challenges
         /// </summary>
         protected override Vector3 GetWeaponPlacementPos()
         {
-            return Helper.Rot2Dir((float)(game.Random(628) / 100f)) * 3 + Vector3.Up * 7;
+            return Helper.Rot2Dir(game.Random(628) / 100f) * 3 + Vector3.Up * 7;
         }
 
         protected override void AddKeg()
         {
             // Kegs spawn 3 units from the centre at a random angle from 0 to 6.27 radians, one
             // unit up.
-            Vector3 spawnPos = Helper.Rot2Dir((float)(game.Random(628) / 100f)) * 3 + Vector3.Up;
+            Vector3 spawnPos = Helper.Rot2Dir(game.Random(628) / 100f) * 3 + Vector3.Up;
             new Guns.Keg(game, spawnPos);
         }
 

@@ -40,7 +40,7 @@ namespace Creed_Arena.Challenges
         }
         protected override Vector3 GetWeaponPlacementPos()
         {
-            return Helper.Rot2Dir((float)game.Random(628) / 100f) * 3f + Vector3.Up * 7f;
+            return Helper.Rot2Dir(game.Random(628) / 100f) * 3f + Vector3.Up * 7f;
         }
         protected override void AddKeg()
         {
@@ -50,14 +50,14 @@ namespace Creed_Arena.Challenges
 
             // Random(628)/100 gives an angle of 0 to 6.27 radians, so kegs land on a ring of
             // radius 3, one unit up.
-            Vector3 pos = Helper.Rot2Dir((float)game.Random(628) / 100f) * 3f + Vector3.Up * 1f;
+            Vector3 pos = Helper.Rot2Dir(game.Random(628) / 100f) * 3f + Vector3.Up * 1f;
 
             Guns.Keg keg = new Guns.Keg(game, pos);
             game.Multiplayer.BroadcastCreateWeapon(keg);
         }
         public override Vector3 GetRezPos(Actor actor)
         {
-            Vector3 offset = Helper.Rot2Dir((float)game.Random(628) / 100f) * 4f;
+            Vector3 offset = Helper.Rot2Dir(game.Random(628) / 100f) * 4f;
             // Respawn lands within 4 units of the team's home area, shifted one unit left and
             // dropped from seven units up.
             return GetHomeAreaPos(actor) + Vector3.Left * 1f + offset + Vector3.Up * 7f;

@@ -83,7 +83,7 @@ namespace Creed_Arena.Challenges
             {
                 // Dividing by 6 rather than 4 puts the four Dinos over only two-thirds of the
                 // circle, at 0°, 60°, 120° and 180°, radius 27.
-                float pos = (float)i / 6.0f * MathHelper.TwoPi;
+                float pos = i / 6.0f * MathHelper.TwoPi;
                 Vector3 start = -Helper.Rot2Dir(pos) * 27.0f;
                 start += Vector3.Up * 4;
                 actor = new Actors.Dino(game, start, pos);

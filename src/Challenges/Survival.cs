@@ -253,7 +253,7 @@ namespace Creed_Arena.Challenges
                 
                 Minutes = (int)(timeLeft / 60000);
                 // For example, 95000 ms gives Minutes = 1 and Seconds = 35.
-                Seconds = (int)((timeLeft / 1000) - ((float)Minutes * 60));
+                Seconds = (int)((timeLeft / 1000) - (Minutes * 60));
             }
         }
 

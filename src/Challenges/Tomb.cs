@@ -244,8 +244,8 @@ namespace Creed_Arena.Challenges
             float ratio = (float)game.Width / (float)game.Height;
             // Pictures are letterboxed at 16:9 across the full width, e.g. 1280x720 for a
             // 1280x1024 screen, with an offset of 152 at the top.
-            float height = (float)game.Width * (9.0f/16.0f);
-            Rectangle r = new Rectangle(0, (int)((float)(game.Height-height) / 2.0f), game.Width, (int)height);
+            float height = game.Width * (9.0f/16.0f);
+            Rectangle r = new Rectangle(0, (int)((game.Height-height) / 2.0f), game.Width, (int)height);
             game.SpriteBatch.Begin();
             if (previous != null)
             {
