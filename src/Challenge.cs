@@ -134,11 +134,8 @@ namespace Creed_Arena {
             // first.
             InternalInit();
 
-            int teamCount = 0;
-            teamCount = TeamCount;
-
-            TeamKills = new int[teamCount];
-            TeamDeaths = new int[teamCount];
+            TeamKills = new int[TeamCount];
+            TeamDeaths = new int[TeamCount];
 
             game.Score.Initialize();
         }

@@ -66,9 +66,7 @@ namespace Creed_Arena.Challenges
             if (!game.Multiplayer.Host)
                 return null;
 
-            Gun gun = base.RandomWeapon(dt);
-
-            return gun;
+            return base.RandomWeapon(dt);
         }
     }
 }

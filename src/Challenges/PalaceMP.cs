@@ -79,8 +79,7 @@ namespace Creed_Arena.Challenges
 
         public override Vector3 GetRezPos(Actor actor)
         {
-            Vector3 a = Helper.Rot2Dir(game.Random(628) / 100f) * 24.0f;
-            return a + Vector3.Up * 5;
+            return Helper.Rot2Dir(game.Random(628) / 100f) * 24.0f + Vector3.Up * 5;
         }
     }
 }

@@ -162,16 +162,14 @@ namespace Creed_Arena.Challenges
         }
 
         /// <summary>
-        /// If Random(2) gives 0 or 1, v is -1 or +1, so respawns drop in from height 10 at z = -25
+        /// If Random(2) gives 0 or 1, side is -1 or +1, so respawns drop in from height 10 at z = -25
         /// or z = 25.
         /// </summary>
         public override Vector3 GetRezPos(Actor actor)
         {
-            int v = game.Random(2) * 2 - 1;
+            int side = game.Random(2) * 2 - 1;
 
-            Vector3 p = new Vector3(0, 10, v * 25);
-
-            return p;
+            return new Vector3(0, 10, side * 25);
         }
 
         /// <summary>

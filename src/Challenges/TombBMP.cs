@@ -50,8 +50,7 @@ namespace Creed_Arena.Challenges
         {
             // A random angle in 0 to 6.27 radians, about a full turn, on a ring of radius 24, 5
             // units above the floor.
-            Vector3 a = Helper.Rot2Dir(game.Random(628) / 100f) * 24.0f;
-            return a + Vector3.Up * 5;
+            return Helper.Rot2Dir(game.Random(628) / 100f) * 24.0f + Vector3.Up * 5;
         }
     }
 }
