@@ -406,9 +406,9 @@ namespace Creed_Arena {
         /// is dead.
         /// </summary>
         protected bool AllEnemiesDead() {
-            int teamDone = game.Scene.Actors[0].Player.Team;
+            int firstTeam = game.Scene.Actors[0].Player.Team;
             foreach (Actor actor in game.Scene.Actors) {
-                if (actor.Player.Team != teamDone && !actor.Dead) return false;
+                if (actor.Player.Team != firstTeam && !actor.Dead) return false;
             }
             return true;
         }

@@ -240,8 +240,8 @@ namespace Creed_Arena.Challenges
             {
                 // The sine term swings alpha between 0 and 2, so the prompt is fully opaque for
                 // half of each cycle of about 3.1 seconds.
-                float yes = (float)Math.Sin(textTimer / 500) + 1;
-                textColor = new Color(255, 255, 255, yes);
+                float alpha = (float)Math.Sin(textTimer / 500) + 1;
+                textColor = new Color(255, 255, 255, alpha);
 
                 game.SpriteBatch.Draw(pressStart, new Vector2((game.Width - pressStart.Width) / 2, game.Height * 0.8f), textColor);
             }
@@ -249,8 +249,8 @@ namespace Creed_Arena.Challenges
             if (mode == "start")
             {
                 // Black overlay alpha grows from 0 to 1 over the same 1000 ms as the start delay.
-                Color gray = new Color(0, 0, 0, startTimer / 1000);
-                game.SpriteBatch.Draw(blank, new Rectangle(0, 0, game.Width, game.Height), gray);
+                Color fadeColor = new Color(0, 0, 0, startTimer / 1000);
+                game.SpriteBatch.Draw(blank, new Rectangle(0, 0, game.Width, game.Height), fadeColor);
             }
             game.SpriteBatch.End();
 

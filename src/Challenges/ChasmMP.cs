@@ -40,9 +40,9 @@ namespace Creed_Arena.Challenges
 
         public override Vector3 GetRezPos(Actor actor)
         {
-            int pos = game.Random(2) * 2 - 1;
+            int side = game.Random(2) * 2 - 1;
             // X is picked from -5 to 4, Z is ±23, and Y is 10 above the floor.
-            return new Vector3(game.Random(10) - 5, 10, pos * 23);
+            return new Vector3(game.Random(10) - 5, 10, side * 23);
         }
 
     }

@@ -142,31 +142,31 @@ namespace Creed_Arena.Challenges
 			game.Scene.SkyDome.Brightness = 0.5f;
 
 			Actor actor;
-			Player hman;
+			Player player;
 
-			string[] winners = game.Chart.GetContestants(ChartItem.Type.WildCat, 2);
+			string[] names = game.Chart.GetContestants(ChartItem.Type.WildCat, 2);
 
 			// The extra CPU teammate spawns only in single player, so two local players leave room
 			// for the second human.
 			if(!game.TwoPlayer)
 			{
 				actor = new Actors.Human(game, new Microsoft.Xna.Framework.Vector3(0f, 0.1f, -31f), 0f);
-				new Players.CPUContestant(game, actor, 1, winners[1], 1f);
+				new Players.CPUContestant(game, actor, 1, names[1], 1f);
 			}
 
 			actor = new Actors.Human(game, new Microsoft.Xna.Framework.Vector3(1.3f, 0.1f, -29.5f), 0f);
-			new Players.CPUContestant(game, actor, 1, winners[0], 1f);
+			new Players.CPUContestant(game, actor, 1, names[0], 1f);
 
-			winners = game.Chart.GetContestants(ChartItem.Type.Kremlin, 3);
+			names = game.Chart.GetContestants(ChartItem.Type.Kremlin, 3);
 
 			actor = new Actors.Kremlin(game, new Microsoft.Xna.Framework.Vector3(-1f, 0.1f, 30.5f), 3.2f);
-			hman = new Players.CPUContestant(game, actor, 2, winners[0], 1f);
+			player = new Players.CPUContestant(game, actor, 2, names[0], 1f);
 
 			actor = new Actors.Kremlin(game, new Microsoft.Xna.Framework.Vector3(0f, 0.1f, 30.5f), 3.2f);
-			hman = new Players.CPUContestant(game, actor, 2, winners[1], 1f);
+			player = new Players.CPUContestant(game, actor, 2, names[1], 1f);
 
 			actor = new Actors.Kremlin(game, new Microsoft.Xna.Framework.Vector3(1f, 0.1f, 30.5f), 3.2f);
-			hman = new Players.CPUContestant(game, actor, 2, winners[2], 1f);
+			player = new Players.CPUContestant(game, actor, 2, names[2], 1f);
 
 			GiveAllRifles();
 		}

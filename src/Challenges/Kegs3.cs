@@ -54,22 +54,22 @@ namespace Creed_Arena.Challenges
             // only in single player.
             if (!game.TwoPlayer)
             {
-                string[] players = game.Chart.GetContestants(ChartItem.Type.WildCat, 1);
+                string[] names = game.Chart.GetContestants(ChartItem.Type.WildCat, 1);
                 Actor a0 = new Actors.Human(game, new Vector3(0, 0.1f, -31), 0);
-                CPUContestant c0 = new CPUContestant(game, a0, 1, players[0], 0.5f);
+                CPUContestant c0 = new CPUContestant(game, a0, 1, names[0], 0.5f);
             }
 
-            string[] contestants0 = game.Chart.GetContestants(ChartItem.Type.Android, 2);
+            string[] androidNames = game.Chart.GetContestants(ChartItem.Type.Android, 2);
             Actor a1 = new Actors.Android(game, new Vector3(-31, 0.1f, 0), 1.6f);
-            CPUContestant c2 = new CPUContestant(game, a1, 2, contestants0[0], 3f);
+            CPUContestant c2 = new CPUContestant(game, a1, 2, androidNames[0], 3f);
             Actor a2 = new Actors.Android(game, new Vector3(-31, 0.1f, 1), 1.6f);
-            CPUContestant c3 = new CPUContestant(game, a2, 2, contestants0[1], 2);
+            CPUContestant c3 = new CPUContestant(game, a2, 2, androidNames[1], 2);
 
-            string[] contestants1 = game.Chart.GetContestants(ChartItem.Type.Kremlin, 2);
+            string[] kremlinNames = game.Chart.GetContestants(ChartItem.Type.Kremlin, 2);
             Actor a3 = new Actors.Kremlin(game, new Vector3(0, 0.1f, 31), 3.2f);
-            CPUContestant c4 = new CPUContestant(game, a3, 3, contestants1[0], 3f);
+            CPUContestant c4 = new CPUContestant(game, a3, 3, kremlinNames[0], 3f);
             Actor a4 = new Actors.Kremlin(game, new Vector3(1, 0.1f, 31), 3.2f);
-            CPUContestant c5 = new CPUContestant(game, a4, 3, contestants1[1], 2);
+            CPUContestant c5 = new CPUContestant(game, a4, 3, kremlinNames[1], 2);
 
             GiveAllRifles();
             StartOnZones();

@@ -69,12 +69,12 @@ namespace Creed_Arena.Challenges
             description = "Win 5000 supporters before " + game.Players[1].Name;
 
             #region Actors
-            String[] names2 = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 2);
+            String[] knightNames = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 2);
             const float pi = (float)Math.PI;
             actor = new DeathKnight(game, new Vector3(0.0f, 0.1f, 30.0f), 0 * pi / 4.0f);
-            player = new CPUContestant(game, actor, 3, names2[0], 1f);
+            player = new CPUContestant(game, actor, 3, knightNames[0], 1f);
             actor = new DeathKnight(game, new Vector3(-30.0f, 0.1f, 0.0f), 0 * pi / 4.0f);
-            player = new CPUContestant(game, actor, 3, names2[1], 1f);
+            player = new CPUContestant(game, actor, 3, knightNames[1], 1f);
 
             GiveAllRifles();
 
@@ -83,10 +83,10 @@ namespace Creed_Arena.Challenges
             {
                 // Dividing by 6 rather than 4 puts the four Dinos over only two-thirds of the
                 // circle, at 0°, 60°, 120° and 180°, radius 27.
-                float pos = i / 6.0f * MathHelper.TwoPi;
-                Vector3 start = -Helper.Rot2Dir(pos) * 27.0f;
+                float angle = i / 6.0f * MathHelper.TwoPi;
+                Vector3 start = -Helper.Rot2Dir(angle) * 27.0f;
                 start += Vector3.Up * 4;
-                actor = new Actors.Dino(game, start, pos);
+                actor = new Actors.Dino(game, start, angle);
                 new Players.Dino(game, actor, 3);
             }
             #endregion

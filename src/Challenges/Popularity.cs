@@ -87,7 +87,7 @@ namespace Creed_Arena.Challenges
 					{
 						// find the best player in the team
 						bestTeamFans = -1;
-						int bestTeamPlayersFans = -1;
+						int bestPlayerIndex = -1;
 
 
 						for(i = 0;i < game.Players.Count;i++)
@@ -98,13 +98,13 @@ namespace Creed_Arena.Challenges
 							if (game.Crowds.Fans[i] > bestTeamFans)
 							{
 								bestTeamFans = game.Crowds.Fans[i];
-								bestTeamPlayersFans = i;
+								bestPlayerIndex = i;
 							}
 						}
 
 						// Returns the team member with the most fans, using the same index for
 						// actors and players.
-						return game.Players[bestTeamPlayersFans];
+						return game.Players[bestPlayerIndex];
 					}
 
 

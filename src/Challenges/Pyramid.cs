@@ -38,19 +38,19 @@ namespace Creed_Arena.Challenges
 
             game.Scene.SkyDome.Brightness = 1f;
 
-            string[] contestants0 = game.Chart.GetContestants(ChartItem.Type.Kremlin, 1);
+            string[] kremlinNames = game.Chart.GetContestants(ChartItem.Type.Kremlin, 1);
             Actor a0 = new Actors.Kremlin(game, new Vector3(0, 0.1f, 30.5f), 3.2f);
             // The team numbers 2, 3 and 4 give each computer opponent its own side, which leaves
             // team 1 for the player.
-            Player p0 = new CPUContestant(game, a0, 2, contestants0[0], 1f);
+            Player p0 = new CPUContestant(game, a0, 2, kremlinNames[0], 1f);
 
-            string[] contestants1 = game.Chart.GetContestants(ChartItem.Type.Android, 1);
+            string[] androidNames = game.Chart.GetContestants(ChartItem.Type.Android, 1);
             Actor a1 = new Actors.Android(game, new Vector3(-30.5f, 0.1f, 0), 1.6f);
-            Player p1 = new CPUContestant(game, a1, 3, contestants1[0], 1f);
+            Player p1 = new CPUContestant(game, a1, 3, androidNames[0], 1f);
 
-            string[] contestants2 = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 1);
+            string[] knightNames = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 1);
             Actor a2 = new Actors.DeathKnight(game, new Vector3(30.5f, 0.1f, 0), -1.6f);
-            Player p2 = new CPUContestant(game, a2, 4, contestants2[0], 1f);
+            Player p2 = new CPUContestant(game, a2, 4, knightNames[0], 1f);
 
             
             // Every actor in the scene gets a launcher, including the player actors created
@@ -69,10 +69,10 @@ namespace Creed_Arena.Challenges
 
         public override Vector3 GetRezPos(Actor actor)
         {
-            // Random(2) is 0 or 1, so pos is -1 or +1 and the respawn point is one of two spots at
+            // Random(2) is 0 or 1, so side is -1 or +1 and the respawn point is one of two spots at
             // z = -25 or z = 25.
-            int pos = game.Random(2) * 2 - 1;
-            return new Vector3(0, 10, pos * 25);
+            int side = game.Random(2) * 2 - 1;
+            return new Vector3(0, 10, side * 25);
         }
 
         protected override bool WeaponDecision(float dt)
@@ -84,12 +84,12 @@ namespace Creed_Arena.Challenges
             // non-launchers is zero.
             if (placementTimer > 5000f)
             {
-                int launcherAmount = 0;
+                int nonLauncherCount = 0;
                 for (int i = 0; i < game.Scene.Guns.Count; i++)
                     if (!(game.Scene.Guns[i] is Guns.Launcher))
-                        launcherAmount++;
+                        nonLauncherCount++;
 
-                if (launcherAmount < 1)
+                if (nonLauncherCount < 1)
                     return true;
                 else
                     return false;

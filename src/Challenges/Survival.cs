@@ -200,12 +200,12 @@ namespace Creed_Arena.Challenges
             base.Update(dt);
             // Only one or two humans are checked for deaths. A second is counted only when it is a
             // human on the first player's team.
-            int pNum = 1;
+            int humanCount = 1;
             if (game.Players.Count > 1)
                 if (game.Players[0].Team == game.Players[1].Team && (game.Players[1] is HumanPlayer))
-                    pNum = 2;
+                    humanCount = 2;
 
-            for (int i = 0; i < pNum; i++) 
+            for (int i = 0; i < humanCount; i++) 
                 if (game.Players[i].Actor.Dead && !oldDead[i])
                 {
                     oldDead[i] = true;

@@ -40,22 +40,22 @@ namespace Creed_Arena.Challenges
             game.Scene.SkyDome.Brightness = 2;
         
             Actor actor; Player player;
-            string[] list;
+            string[] names;
 
-            // Only list[0] is read, so the chart must return at least one name.
-            list = game.Chart.GetContestants(ChartItem.Type.Kremlin, 1);            
+            // Only names[0] is read, so the chart must return at least one name.
+            names = game.Chart.GetContestants(ChartItem.Type.Kremlin, 1);            
             // The three CPU contestants spawn 30.5 units out on the axes, facing inward. They take
             // teams 2, 3 and 4.
             actor = new Kremlin(game, new Vector3(0.0f, 0.1f, 30.5f), 3.2f);            
-            player = new CPUContestant(game, actor, 2, list[0], 1);
+            player = new CPUContestant(game, actor, 2, names[0], 1);
 
-            list = game.Chart.GetContestants(ChartItem.Type.Android, 1);
+            names = game.Chart.GetContestants(ChartItem.Type.Android, 1);
             actor = new Android(game, new Vector3(-30.5f, 0.1f, 0.0f), 1.6f);
-            player = new CPUContestant(game, actor, 3, list[0], 1);
+            player = new CPUContestant(game, actor, 3, names[0], 1);
 
-            list = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 1);
+            names = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 1);
             actor = new DeathKnight(game, new Vector3(30.5f, 0.1f, 0.0f), -1.6f);
-            player = new CPUContestant(game, actor, 4, list[0], 1);
+            player = new CPUContestant(game, actor, 4, names[0], 1);
 
             GiveAllRifles();
         }
@@ -68,10 +68,10 @@ namespace Creed_Arena.Challenges
         
         public override Vector3 GetRezPos(Actor actor)
         {
-            int i;
-            // i is either -1 or 1, so respawns happen at z = -25 or z = +25, 10 units up.
-            i = (game.Random(2) * 2) - 1;
-            return new Vector3(0, 10, i * 25);
+            int side;
+            // side is either -1 or 1, so respawns happen at z = -25 or z = +25, 10 units up.
+            side = (game.Random(2) * 2) - 1;
+            return new Vector3(0, 10, side * 25);
         }
     }
 }

@@ -162,10 +162,10 @@ namespace Creed_Arena.Challenges
 
         public override Vector3 GetRezPos(Actor actor)
         {
-            // num is either -1 or 1, so players respawn above one of two mirrored points at z =
+            // side is either -1 or 1, so players respawn above one of two mirrored points at z =
             // -25 or z = 25.
-            int num = game.Random(2)*2-1;
-            return new Vector3(0, 10, num * 25);
+            int side = game.Random(2)*2-1;
+            return new Vector3(0, 10, side * 25);
         }
         /// <summary>
         /// Returning false stops weapon changes, so enemies keep the gun given in SetupRound.

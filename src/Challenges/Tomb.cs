@@ -125,10 +125,10 @@ namespace Creed_Arena.Challenges
         /// </summary>
         void PauseActors()
         {
-            int num = 1;
+            int playerCount = 1;
             if (game.TwoPlayer)
-                num = 2;
-            for(int i = 0; i < num; i++)
+                playerCount = 2;
+            for(int i = 0; i < playerCount; i++)
             {
                 ((HumanPlayer)game.Players[i]).Wait();
                 ((HumanPlayer)game.Players[i]).Rumbler.Stop();
@@ -136,10 +136,10 @@ namespace Creed_Arena.Challenges
         }
         void UnpauseActors()
         {
-            int num = 1;
+            int playerCount = 1;
             if (game.TwoPlayer)
-                num = 2;
-            for (int i = 0; i < num; i++)
+                playerCount = 2;
+            for (int i = 0; i < playerCount; i++)
             {
                 ((HumanPlayer)game.Players[i]).ReInitialize();
             }

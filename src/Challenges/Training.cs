@@ -614,11 +614,11 @@ namespace Creed_Arena.Challenges
 
 						for (int i = 0; i < game.Scene.Actors.Count; i++)
 						{
-							Dummy Actor = game.Scene.Actors[i] as Dummy;
-							if (Actor == null)
+							Dummy dummy = game.Scene.Actors[i] as Dummy;
+							if (dummy == null)
 								continue;
-							Actor.Shot = false;
-							Actor.Meleed = false;
+							dummy.Shot = false;
+							dummy.Meleed = false;
 						}						
 						
 						stage = Stage.TeamMate1;
@@ -651,10 +651,10 @@ namespace Creed_Arena.Challenges
 					int hitCount = 0;
 					for (int i = 0; i < game.Scene.Actors.Count; i++)
 					{
-						Dummy Actor = game.Scene.Actors[i] as Dummy;
-						if (Actor == null)
+						Dummy dummy = game.Scene.Actors[i] as Dummy;
+						if (dummy == null)
 							continue;
-						if (Actor.Shot || Actor.Meleed)
+						if (dummy.Shot || dummy.Meleed)
 							hitCount ++;
 					}
 					
