@@ -151,18 +151,18 @@ namespace Creed_Arena.Challenges {
         /// frame.
         /// </summary>
         protected virtual void AddKegUpdate(float dt) {
-            int kegCount = 0;
+            int kegsInPlay = 0;
             for (int i = 0; i < game.Scene.Guns.Count; i++) {
-                if (game.Scene.Guns[i] is Guns.Keg) kegCount++;
+                if (game.Scene.Guns[i] is Guns.Keg) kegsInPlay++;
             }
             addKegTimer += dt;
             if (addKegTimer > addKegTime) {
                 addKegTimer -= addKegTime;
-                this.kegCount++;
-            }
-            while (kegCount < this.kegCount) {
-                AddKeg();
                 kegCount++;
+            }
+            while (kegsInPlay < kegCount) {
+                AddKeg();
+                kegsInPlay++;
             }
         }
 
