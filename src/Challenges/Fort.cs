@@ -1,7 +1,7 @@
 namespace Creed_Arena.Challenges
 {
     /// <summary>
-    /// Card 5: the Fort survival challenge, written as FortMP (which already has the solo side).
+    /// Card 5: the Fort survival challenge; FortMP already holds its solo side.
     /// </summary>
     public class Fort : FortMP
     {

@@ -69,7 +69,7 @@ namespace Creed_Arena.Challenges
                 new CPUContestant(game, actor, 1, names[0], 1);
             }
 
-            // team 1
+            // team 3
             names = game.Chart.GetContestants(ChartItem.Type.Android, 2);
 
             actor = new Actors.Android(game, new Vector3(-30.5f, .1f, -1),
@@ -80,7 +80,7 @@ namespace Creed_Arena.Challenges
                 1.6f);
                 player = new CPUContestant(game, actor, 3, names[1], 1);
 
-            // team 2
+            // team 4
             names = game.Chart.GetContestants(ChartItem.Type.DeathKnight, 2); 
 
             actor = new Actors.DeathKnight(game, new Vector3(30.5f, .1f, -1),
