@@ -53,18 +53,16 @@ namespace Creed_Arena.Challenges
             }
             
             {
-                {
-                    Actor a;
+                Actor a;
 
-                    // Five dinos at 60° steps of a radius-27 ring, at height 4.
-                    for (int c = 0; c < 5; c++)
-                    {
-                        float rad = c / 6f * (float)Math.PI * 2;
-                        Vector3 pos = -Helper.Rot2Dir(rad) * 27;
-                        pos += Vector3.Up * 4;
-                        a = new Actors.Dino(game, pos, rad);
-                        Player p = new Players.Dino(game, a, 3);
-                    }
+                // Five dinos at 60° steps of a radius-27 ring, at height 4.
+                for (int c = 0; c < 5; c++)
+                {
+                    float rad = c / 6f * (float)Math.PI * 2;
+                    Vector3 pos = -Helper.Rot2Dir(rad) * 27;
+                    pos += Vector3.Up * 4;
+                    a = new Actors.Dino(game, pos, rad);
+                    Player p = new Players.Dino(game, a, 3);
                 }
             }
         }
