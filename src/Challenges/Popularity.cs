@@ -74,7 +74,7 @@ namespace Creed_Arena.Challenges
 					int bestTeamFans = -1;
 
 					// Ties keep the lower-numbered team, because the comparison is strict.
-					for(i = 0;i < 4;i++)
+					for(i = 0;i < teamFans.Length;i++)
 					{
 						if(teamFans[i] > bestTeamFans)
 						{

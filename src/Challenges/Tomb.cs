@@ -241,7 +241,6 @@ namespace Creed_Arena.Challenges
             if (current == null)
                 postColor = new Color(Color.White, 1.0f - alpha);
 
-            float ratio = (float)game.Width / (float)game.Height;
             // Pictures are letterboxed at 16:9 across the full width, e.g. 1280x720 for a
             // 1280x1024 screen, with an offset of 152 at the top.
             float height = game.Width * (9.0f/16.0f);
