@@ -1,3 +1,0 @@
-namespace Creed_Arena.Menus
-{
-}
