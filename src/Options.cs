@@ -36,7 +36,7 @@ namespace Creed_Arena
                 Directory.CreateDirectory(path);
 
             // Missing file keeps the field defaults above.
-            path += "\\options.dat";
+            path += "\\" + fileName;
             if (!File.Exists(path))
                 return;
 

@@ -439,7 +439,7 @@ namespace Creed_Arena.Menus
         }
         /// <summary>
         /// Reads packets for the first local gamer, skipping its own and those from departed
-        /// gamers; a type-13 packet makes this return true, leaving the rest of that packet unread
+        /// gamers; a TeamList packet makes this return true, leaving the rest of that packet unread
         /// in the shared reader.
         /// </summary>
         public bool CheckForTeamList()
@@ -455,7 +455,7 @@ namespace Creed_Arena.Menus
                 if (sender.HasLeftSession) continue;
                 // The message type takes the first byte of every packet.
                 int type = reader.ReadByte();
-                if (type != 13)
+                if (type != (int)PacketType.TeamList)
                     continue;
                 q.Multiplayer.WaitingForTeamList = true;
                 return true;

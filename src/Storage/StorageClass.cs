@@ -200,7 +200,7 @@ namespace Creed_Arena.Storage
             PacketWriter writer = game.Multiplayer.PacketWriter;
             lock (writer)
             {
-                writer.Write((byte)99); // chart packet
+                writer.Write((byte)PacketType.Score); // chart packet
                 ChartItem item = game.Chart.Items[which];
                 writer.Write(item.wantedSupporters);
                 writer.Write(item.name);
