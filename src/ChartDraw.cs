@@ -88,7 +88,6 @@ namespace Creed_Arena
             drawChamp = false;
             storyTimer = 0;
             crowdRageTimer = 0;
-            storyTimer = 0;
         }
 
         void UpdatePlayerScore(int player)
@@ -346,7 +345,6 @@ namespace Creed_Arena
             else
                 alpha = 1f - storyTimer / 3000;
 
-            float aspectRat = (float)game.Width / (float)game.Height;
             // The scene is drawn at 16:9 across the full width, letterboxed vertically.
             float newHeight = game.Width * (9f / 16);
             Rectangle dest = new Rectangle(0, (int)(game.Height - newHeight) / 2, game.Width, (int)newHeight);

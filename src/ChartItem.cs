@@ -30,8 +30,6 @@ namespace Creed_Arena
             wantedSupporters = 0;
             this.type = type;
 
-            Random r = new Random();
-
             // Each channel is taken from 0–99 out of 256, so colors stay dark, below about 0.39.
             // Alpha .46875 is 120/256.
             float red = game.Random(100) / 256f;

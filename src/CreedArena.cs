@@ -120,8 +120,6 @@ namespace Creed_Arena
             graphics.PreferMultiSampling = true;
             graphics.PreparingDeviceSettings += new EventHandler<PreparingDeviceSettingsEventArgs>(graphics_PreparingDeviceSettings);
 
-            // turn on multi sampling
-            graphics.PreferMultiSampling = true;
             graphics.IsFullScreen = true;
             Resolutions = new List<Point>();
             // Only 60 Hz, Bgr32 modes at least 600 pixels tall are offered; the same size at

@@ -222,16 +222,15 @@ namespace Creed_Arena
             ChartData data = new ChartData();
             ItemData dataItem;
 
-            foreach (ChartItem item1 in Items)
+            foreach (ChartItem chartItem in Items)
             {
-                item = item1;
                 dataItem = new ItemData();
-                dataItem.Name = item.name;
-                dataItem.Type = (int) item.type;
-                dataItem.TimeStamp = item.TimeStamp;
+                dataItem.Name = chartItem.name;
+                dataItem.Type = (int) chartItem.type;
+                dataItem.TimeStamp = chartItem.TimeStamp;
                 // Fans comes from the displayed supporters value, cut to an int, not from
                 // wantedSupporters, so any gain still animating is not saved.
-                dataItem.Fans = (int)item.supporters;
+                dataItem.Fans = (int)chartItem.supporters;
                 data.Items.Add(dataItem);
             }
 

@@ -39,7 +39,7 @@ namespace Creed_Arena
                     string output;
                     output = e.Message;
                     output += "\n\n" + e.StackTrace;
-                    string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\ErrorReport.txt"; ;
+                    string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\ErrorReport.txt";
                     StreamWriter file2 = new StreamWriter(path);
                     file2.WriteLine(output);
                     file2.Close();

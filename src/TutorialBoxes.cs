@@ -14,7 +14,6 @@ namespace Creed_Arena
     /// </summary>
     class TutorialBoxes : SelectorControl
     {
-        CreedArena game;
         SpriteFont font;
         Texture2D aButton, rbButton, ltButton, rtButton, lsButton, rsButton, tickbox1, tickbox2;
         SoundEffect ding;
@@ -42,7 +41,6 @@ namespace Creed_Arena
 
         public TutorialBoxes(CreedArena game) : base(game)
         {
-            this.game = game;
             font = game.Content.Load<SpriteFont>("fonts/cardBody");
             aButton = game.Content.Load<Texture2D>("textures/controller/A");
             rbButton = game.Content.Load<Texture2D>("textures/controller/RB");

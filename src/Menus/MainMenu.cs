@@ -178,10 +178,9 @@ namespace Creed_Arena.Menus
                     if (gamer != null)
                     {
                         playerName = gamer.Gamertag;
-                        Options gamerOptions = q.Options;
                         // Options.InvertY is stored as a multiplier: -1 means inverted, 1 means
                         // normal.
-                        gamerOptions.InvertY = gamer.GameDefaults.InvertYAxis ? -1 : 1;
+                        q.Options.InvertY = gamer.GameDefaults.InvertYAxis ? -1 : 1;
                     }
 
                     InitGame(playerName, true);

@@ -111,7 +111,7 @@ namespace Creed_Arena.Menus
         void ErrorMsgBoxClose(IAsyncResult result)
         {
             // The result is only read to complete the async call; any button closes the lobby.
-            Nullable<int> res = Guide.EndShowMessageBox(result);
+            Guide.EndShowMessageBox(result);
 
             q.Menu.TwoPlayer = false;
             Cancel();
@@ -162,7 +162,7 @@ namespace Creed_Arena.Menus
                 {
                     // Property 1 holds the host's version; a session whose property is unset reads
                     // as null and is skipped.
-                    int? v = (int?)availableSession.SessionProperties[1];
+                    int? v = availableSession.SessionProperties[1];
                     if (v != version)
                         continue; // Skip if different version
                     if (availableSession.CurrentGamerCount < minGamers)
