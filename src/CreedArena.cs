@@ -168,12 +168,12 @@ namespace Creed_Arena
 
             SoundModule = new SoundModule(this, 10f);
 
-            int cn = 1;
+            int cameraCount = 1;
             if (twoPlayer)
-                cn = 2;
-            Cameras = new Camera[cn];
-            CameraControllers = new CameraController[cn];
-            for (int i = 0; i < cn; i++)
+                cameraCount = 2;
+            Cameras = new Camera[cameraCount];
+            CameraControllers = new CameraController[cameraCount];
+            for (int i = 0; i < cameraCount; i++)
             {
                 Cameras[i] = new Camera(this, twoPlayer, i);
                 CameraControllers[i] = new CameraController(Cameras[i], this);

@@ -320,14 +320,14 @@ namespace Creed_Arena
                 Vector3 screenCenter = game.Cameras[player].Position + game.Cameras[player].Direction * worldR;
                 Vector3 halfWayDir = Vector3.Normalize(screenCenter - actor.Center);
                 Ray ray = new Ray(actor.Center, halfWayDir);
-                float? tmp = game.Cameras[player].Frustrum.Intersects(ray);
+                float? distance = game.Cameras[player].Frustrum.Intersects(ray);
                 // No hit, or a hit at distance 0 when the actor is already inside the frustum,
                 // needs no arrow.
-                if (tmp == null || tmp.Value == 0)
+                if (distance == null || distance.Value == 0)
                     continue;
 
                 //Where is the object, and where should we put the arrow?
-                Vector3 worldPos = actor.Center + tmp.Value * halfWayDir;
+                Vector3 worldPos = actor.Center + distance.Value * halfWayDir;
                 Vector2 objPos = ScreenPos(worldPos, player);
                 Vector2 mainScreenCenter = new Vector2(screenW / 2, screenH / 2);
                 // Player 1's view is the right half, so its centre is shifted by one view width.
@@ -574,10 +574,10 @@ namespace Creed_Arena
 
             // A sawtooth pulse: the timer is divided by 5 and wrapped at 100, so "pump" falls from
             // 0.3 to about 0.157 over every 500 ms, then jumps back.
-            float mod = 0.3f - (veinTimer[player] / 5 % 100) / 700;
+            float pump = 0.3f - (veinTimer[player] / 5 % 100) / 700;
 
             veinEffect.Parameters["amount"].SetValue(veinAmount[player]);
-            veinEffect.Parameters["pump"].SetValue(mod);
+            veinEffect.Parameters["pump"].SetValue(pump);
 
             // The effect pass must stay open around the Draw; Immediate sorting draws the sprite
             // there, while the pass is on.
@@ -674,12 +674,12 @@ namespace Creed_Arena
             if (splitTitleTimer > 0) {
 
                 // Center text on each side
-                Vector2 posA = headingFont.MeasureString(game.Players[0].Name);
-                Vector2 posB = headingFont.MeasureString(game.Players[1].Name);
+                Vector2 sizeA = headingFont.MeasureString(game.Players[0].Name);
+                Vector2 sizeB = headingFont.MeasureString(game.Players[1].Name);
 
                 // Centres each name within its own half of the screen.
-                Vector2 left = new Vector2((game.Width * 0.5f - posA.X) / 2, 150);
-                Vector2 right = new Vector2((game.Width * 0.5f - posB.X) / 2 + game.Width * 0.5f,
+                Vector2 left = new Vector2((game.Width * 0.5f - sizeA.X) / 2, 150);
+                Vector2 right = new Vector2((game.Width * 0.5f - sizeB.X) / 2 + game.Width * 0.5f,
                     150);
 
                 spriteBatch.DrawString(headingFont, game.Players[0].Name, left,

@@ -41,31 +41,31 @@ namespace Creed_Arena
                 return;
 
             StreamReader reader = null;
-            string temp;
-            string[] tempA;
+            string line;
+            string[] parts;
             try
             {
                 reader = new StreamReader(path);
-                temp = reader.ReadLine();
-                InvertY = int.Parse(temp);
-                temp = reader.ReadLine();
-                SoundVolume = float.Parse(temp);
-                temp = reader.ReadLine();
-                CrowdVolume = float.Parse(temp);
-                temp = reader.ReadLine();
-                MusicVolume = float.Parse(temp);
-                temp = reader.ReadLine();
-                NoMultiSample = bool.Parse(temp);
-                temp = reader.ReadLine();
-                MouseSensitivity = float.Parse(temp);
-                temp = reader.ReadLine();
-                Bloom = bool.Parse(temp);
-                temp = reader.ReadLine();
-                FullScreen = bool.Parse(temp);
-                temp = reader.ReadLine();
+                line = reader.ReadLine();
+                InvertY = int.Parse(line);
+                line = reader.ReadLine();
+                SoundVolume = float.Parse(line);
+                line = reader.ReadLine();
+                CrowdVolume = float.Parse(line);
+                line = reader.ReadLine();
+                MusicVolume = float.Parse(line);
+                line = reader.ReadLine();
+                NoMultiSample = bool.Parse(line);
+                line = reader.ReadLine();
+                MouseSensitivity = float.Parse(line);
+                line = reader.ReadLine();
+                Bloom = bool.Parse(line);
+                line = reader.ReadLine();
+                FullScreen = bool.Parse(line);
+                line = reader.ReadLine();
                 // Resolution is saved as "width.height", so it is split on '.'.
-                tempA = temp.Split(new char[]{'.'});
-                Resolution = new Point(int.Parse(tempA[0]),int.Parse(tempA[1]));
+                parts = line.Split(new char[]{'.'});
+                Resolution = new Point(int.Parse(parts[0]),int.Parse(parts[1]));
                 reader.Close();
             }
             catch (Exception)

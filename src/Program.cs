@@ -40,23 +40,23 @@ namespace Creed_Arena
                     output = e.Message;
                     output += "\n\n" + e.StackTrace;
                     string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\ErrorReport.txt";
-                    StreamWriter file2 = new StreamWriter(path);
-                    file2.WriteLine(output);
-                    file2.Close();
+                    StreamWriter writer = new StreamWriter(path);
+                    writer.WriteLine(output);
+                    writer.Close();
 
                     string fullPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Creed Arena\retry.dat";
-                    bool lastVal = File.Exists(fullPath);
-                    file2 = new StreamWriter(fullPath);
+                    bool retryExisted = File.Exists(fullPath);
+                    writer = new StreamWriter(fullPath);
 
-                    if (lastVal)
+                    if (retryExisted)
                     {
-                        file2.WriteLine("1");
+                        writer.WriteLine("1");
                     }
                     else
                     {
-                        file2.WriteLine("2");
+                        writer.WriteLine("2");
                     }
-                    file2.Close();
+                    writer.Close();
 
                     if (restarting)
                         return;

@@ -37,7 +37,7 @@ namespace Creed_Arena.Menus
 
         // the gaussian buffer for blurring the background
         // of the how to play, help and objectives menus
-        private Gaussian gaussian2;
+        private Gaussian gaussian;
         private string playerName;
         private int lastController;
         private SpriteFont msgFont;
@@ -93,15 +93,15 @@ namespace Creed_Arena.Menus
 
         private void InitGraphics()
         {
-            Helper.Dispose(gaussian2);
+            Helper.Dispose(gaussian);
 
-            gaussian2 = new Gaussian(q,
+            gaussian = new Gaussian(q,
                 q.Width, q.Height,
                 q.GraphicsDevice.DisplayMode.Format,
                 q.GraphicsDevice.PresentationParameters.MultiSampleType,
                 q.GraphicsDevice.PresentationParameters.MultiSampleQuality);
 
-            gaussian2.SetBlur(100);
+            gaussian.SetBlur(100);
 
             // The menu is anchored to the bottom of the screen and has to be placed again whenever
             // the resolution changes.
@@ -242,7 +242,7 @@ namespace Creed_Arena.Menus
             {
                 // Updates are skipped until Draw has rebuilt the graphics for the current
                 // resolution.
-                if (new Point(q.Width, q.Height) != oldRes || gaussian2 == null)
+                if (new Point(q.Width, q.Height) != oldRes || gaussian == null)
                     return;
 
 
@@ -303,7 +303,7 @@ namespace Creed_Arena.Menus
         {
             // The first Draw, and any Draw after a resolution change, rebuilds the blur buffer and
             // the layout.
-            if (new Point(q.Width, q.Height) != oldRes || gaussian2 == null)
+            if (new Point(q.Width, q.Height) != oldRes || gaussian == null)
             {
                 InitGraphics();
                 Show();
@@ -362,11 +362,11 @@ namespace Creed_Arena.Menus
             // drawn before this call becomes the background.
             q.GraphicsDevice.ResolveBackBuffer(resolve);
 
-            gaussian2.BlurTexture((Texture2D)resolve);
+            gaussian.BlurTexture((Texture2D)resolve);
             q.GraphicsDevice.Clear(Color.Black);
 
             q.SpriteBatch.Begin();
-            q.SpriteBatch.Draw(gaussian2.Result, Vector2.Zero, new Color(.5f,.5f,.5f,.7f));
+            q.SpriteBatch.Draw(gaussian.Result, Vector2.Zero, new Color(.5f,.5f,.5f,.7f));
             q.SpriteBatch.End();
         }
 

@@ -512,16 +512,16 @@ namespace Creed_Arena.Menus
             Vector2 pos = new Vector2(600 - size.X / 2, 400);
             // Alpha pulses between 0.2 and 2.2 roughly every 1.9 seconds (2π·300 ms), assuming dt
             // is in milliseconds.
-            float col = (float)Math.Sin(textTimer / 300) + 1.2f;
+            float alpha = (float)Math.Sin(textTimer / 300) + 1.2f;
             
             if (!multiSignIn.Visible)
             {
                 // Moves the text aside to make room for the match-making cancel prompt.
                 if (waitingForMatch) pos.X += 150;
                 q.SpriteBatch.DrawString(itemFont, text, pos + Vector2.One * 2,
-                    new Color(Color.Black, col));
+                    new Color(Color.Black, alpha));
                 q.SpriteBatch.DrawString(itemFont, text, pos,
-                    new Color(Color.DarkRed, col));
+                    new Color(Color.DarkRed, alpha));
             }
             string msg = "";
             if (!waitingForMatch)
@@ -555,12 +555,12 @@ namespace Creed_Arena.Menus
             if (!waitingForMatch) return;
             
             Vector2 pos = new Vector2(500, 36);
-            float col = (float)Math.Sin(textTimer / 300) + 1.2f;
+            float alpha = (float)Math.Sin(textTimer / 300) + 1.2f;
             q.SpriteBatch.Begin();
             q.SpriteBatch.DrawString(cancelFont, waitingMsg, pos + Vector2.One,
-                new Color(Color.Black, col));
+                new Color(Color.Black, alpha));
             q.SpriteBatch.DrawString(cancelFont, waitingMsg, pos,
-                new Color(Color.DarkRed, col));
+                new Color(Color.DarkRed, alpha));
 
             q.SpriteBatch.End();
         }
