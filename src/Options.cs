@@ -12,9 +12,6 @@ namespace Creed_Arena
     /// </summary>
     public class Options
     {
-        /// <summary>
-        /// A Resolution X of 0 means none chosen yet; InitRes then fills it in.
-        /// </summary>
         public int InvertY=1;
         public float SoundVolume=1.0f;
         public float CrowdVolume = 0.7f;
@@ -23,6 +20,9 @@ namespace Creed_Arena
         public float MouseSensitivity=0.5f;
         public bool Bloom=true;
         public bool FullScreen=true;
+        /// <summary>
+        /// A Resolution X of 0 means none chosen yet; InitRes then fills it in.
+        /// </summary>
         public Point Resolution = new Point(0, 0);
 
         string fileName = "options.dat";
