@@ -362,7 +362,7 @@ namespace Creed_Arena.Menus
             // drawn before this call becomes the background.
             q.GraphicsDevice.ResolveBackBuffer(resolve);
 
-            gaussian.BlurTexture((Texture2D)resolve);
+            gaussian.BlurTexture(resolve);
             q.GraphicsDevice.Clear(Color.Black);
 
             q.SpriteBatch.Begin();
