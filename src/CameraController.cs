@@ -158,10 +158,6 @@ namespace Creed_Arena
 
 		public void Update(float dt)
 		{
-			Vector3 targetDir = Vector3.Zero;
-			if (actorTarget != null)
-				targetDir = Helper.Rot2Dir(actorTarget.Rotation);
-
 			// Reset each frame so that only modes that clear it skip the orbit path in MoveCamera.
 			forceCircle = true;
 			circleCenter = Vector3.Zero;

@@ -498,7 +498,6 @@ namespace Creed_Arena
         public Vector3? AIBlock(BoundingBox bb, Vector3 dir)
         {
             Vector3? collision = null;
-            float collisionScore = 0;
 
             foreach (AIBarrier b in Level.AIBarriers)
             {

@@ -49,7 +49,6 @@ namespace Creed_Arena.Challenges
 
             Actor actor;
             Player player;    
-            Gun gun;
             string[] names;
 
             // In two-player mode the human players take team 1, so no CPU WildCat is added.

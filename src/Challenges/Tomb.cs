@@ -298,7 +298,6 @@ namespace Creed_Arena.Challenges
         {
             Actor actor;
             Player player;
-            Gun gun;
 
             switch (round)
             {
