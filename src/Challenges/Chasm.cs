@@ -78,8 +78,8 @@ namespace Creed_Arena.Challenges
         {
             // Random(2) gives 0 or 1, mapped to -1 or +1, so respawns happen at z = -25 or z =
             // +25.
-            int rez = game.Random(2) * 2 - 1;
-            return new Vector3(0, 10, rez * 25);
+            int side = game.Random(2) * 2 - 1;
+            return new Vector3(0, 10, side * 25);
             
         }
     }
