@@ -11,8 +11,8 @@ namespace Creed_Arena
     public class Player
     {
         protected CreedArena game;
-        protected Actor m;
-        public Actor Actor { get { return m; } }
+        protected Actor actor;
+        public Actor Actor { get { return actor; } }
 
         public int Team;
         public string Name;
@@ -32,10 +32,10 @@ namespace Creed_Arena
         public Player(CreedArena game, Actor actor, int team)
         {
             this.game = game;
-            m = actor;
-            m.Player = this;
+            this.actor = actor;
+            actor.Player = this;
 
-            m.LoadContent();
+            actor.LoadContent();
 
             Team = team;
             Name = actor.Name;

@@ -87,7 +87,7 @@ namespace Creed_Arena.Players
         {
             if (mode == "wait")
             {
-                m.WantedMoveDirection = Vector3.Zero;
+                actor.WantedMoveDirection = Vector3.Zero;
                 return;
             }
 
@@ -106,7 +106,7 @@ namespace Creed_Arena.Players
             waypointTimer -= dt;
             // Shotgun carriers are not sent off along waypoints by the timer.
             if (waypointTimer < 0 && mode != "waypoints" &&
-                (m.Gun == null || !(m.Gun is Shotgun)))
+                (actor.Gun == null || !(actor.Gun is Shotgun)))
                 StartWaypoints();
 
             switch (mode)
@@ -151,30 +151,30 @@ namespace Creed_Arena.Players
         /// </summary>
         private void MeleeUpdate(float dt)
         { 
-            if(target == null || m.Gun == null)
+            if(target == null || actor.Gun == null)
             {
                 StartWaypoints();
                 return;
             }
 
-            Vector3 dir = target.Center - m.Center;
+            Vector3 dir = target.Center - actor.Center;
             // A zero vector cannot be normalised, so Forward is used when centres coincide.
             if (dir == Vector3.Zero)
                 dir = Vector3.Forward;
-            m.WantedFaceDirection = Vector3.Normalize(dir);
-            float dist = Vector3.Distance(target.Center, m.GunPos);
+            actor.WantedFaceDirection = Vector3.Normalize(dir);
+            float dist = Vector3.Distance(target.Center, actor.GunPos);
                 
             bool attack = false;
             if (dist < meleeDist + target.HitWidth)
                 attack = true;
             
             if (attack)
-                m.WantedMoveDirection = Vector3.Zero;
+                actor.WantedMoveDirection = Vector3.Zero;
             else
-                m.WantedMoveDirection = m.WantedFaceDirection;
+                actor.WantedMoveDirection = actor.WantedFaceDirection;
 
             if (attack && timer > 100)
-                m.Action("shoot");
+                actor.Action("shoot");
 
             timer += dt;
             
@@ -193,7 +193,7 @@ namespace Creed_Arena.Players
                     avoidBarrier = false;
 
                 //Get out of that blast, NOW
-                if (barrierBlock && m.CurrentAction == "blast")
+                if (barrierBlock && actor.CurrentAction == "blast")
                 {
                     StartWaypoints();
                 }
@@ -210,7 +210,7 @@ namespace Creed_Arena.Players
             WPSys = game.Scene.Level.WaypointSystem;
 
             // routeNum comes back as -1 when no route is found, and Waypoints retries on it.
-            currentWP = WPSys.GetClosestStartPoint(m.Position, out routeNum);
+            currentWP = WPSys.GetClosestStartPoint(actor.Position, out routeNum);
             
             waypointTimer = game.Random(20000);
             blockTimer = 0;
@@ -220,19 +220,19 @@ namespace Creed_Arena.Players
             if (routeNum == -1)
                 StartWaypoints();
 
-            if (m.Transported)
+            if (actor.Transported)
             {
-                m.Transported = false;
+                actor.Transported = false;
                 StartCircle();
                 return;
             }
 
-            float dist = WPSys.DistanceXZ(m.Position, currentWP.position);
+            float dist = WPSys.DistanceXZ(actor.Position, currentWP.position);
                         
             if (dist < 1)
             {
                 if (currentWP.type == WaypointType.jump)
-                    m.Action("jump");
+                    actor.Action("jump");
 
                 if (currentWP.type == WaypointType.finish)
                 {
@@ -245,11 +245,11 @@ namespace Creed_Arena.Players
                 }
             } 
             
-            m.WantedMoveDirection = WPSys.DirectionXZ(m.Position, currentWP.position);
+            actor.WantedMoveDirection = WPSys.DirectionXZ(actor.Position, currentWP.position);
 
             // After 1000 ms stuck, go around only near a route's start point; elsewhere give up
             // and fight.
-            if (m.BodyBlock)
+            if (actor.BodyBlock)
             {
                 blockTimer += dt;
                 if (blockTimer > 1000)
@@ -257,7 +257,7 @@ namespace Creed_Arena.Players
                     if (currentWP.type == WaypointType.start)
                     {
                         oldMode = "waypoints";
-                        StartGoAround(currentWP.position, m.WantedMoveDirection);
+                        StartGoAround(currentWP.position, actor.WantedMoveDirection);
                     }
                     else
                         StartCircle();
@@ -267,8 +267,8 @@ namespace Creed_Arena.Players
             else
                 blockTimer = 0;
 
-            if (m.FootBlock || m.BodyBlock)
-                m.Action("jump");
+            if (actor.FootBlock || actor.BodyBlock)
+                actor.Action("jump");
 
             AimShoot();
         }
@@ -292,7 +292,7 @@ namespace Creed_Arena.Players
             Vector3 rightDir = new Vector3(-forwardDir.Z, 0, forwardDir.X);
             Vector3 leftDir = new Vector3(forwardDir.Z, 0, -forwardDir.X);
             
-            Vector3 dirToLeader = Vector3.Normalize(leader.Position - m.Position);
+            Vector3 dirToLeader = Vector3.Normalize(leader.Position - actor.Position);
             Vector3 sideDir;
 
             if (Vector3.Dot(-dirToLeader, rightDir) > 0)
@@ -304,7 +304,7 @@ namespace Creed_Arena.Players
 
             Vector3 protectPoint = leader.Position + sideDir * 3;
 
-            Vector3 toPoint = protectPoint - m.Position;
+            Vector3 toPoint = protectPoint - actor.Position;
             float toPointDist = toPoint.Length();
 
             // Moves above 2 units away, stops below 1, and keeps its last move between, to avoid
@@ -312,19 +312,19 @@ namespace Creed_Arena.Players
             if(toPointDist > 2)
             {
                 toPoint.Normalize();
-                m.WantedMoveDirection = toPoint; 
+                actor.WantedMoveDirection = toPoint; 
 
-                if (m.BodyBlock || barrierBlock)
+                if (actor.BodyBlock || barrierBlock)
                 {
                     oldMode = "support";
-                    StartGoAround(protectPoint, m.WantedMoveDirection);
+                    StartGoAround(protectPoint, actor.WantedMoveDirection);
                 }
-                else if (m.FootBlock)
-                    m.Action("jump"); 
+                else if (actor.FootBlock)
+                    actor.Action("jump"); 
             }
             else if (toPointDist < 1) 
             {
-                m.WantedMoveDirection = Vector3.Zero;
+                actor.WantedMoveDirection = Vector3.Zero;
             }
 
             //Find a target
@@ -347,14 +347,14 @@ namespace Creed_Arena.Players
             //Attack target
             if (target != null)
             {
-                if (Vector3.Distance(target.Position, m.Position) < 3)
+                if (Vector3.Distance(target.Position, actor.Position) < 3)
                     StartMelee();
                 else
                 {
                     if (leader != null)//Only aim when protecting, or it just looks CRAP!
                     {
-                        Vector3 dirToTarget = Vector3.Normalize(leader.Position - m.Position);
-                        if (Vector3.Dot(Helper.Rot2Dir(m.Rotation), dirToTarget) < 0.9f)
+                        Vector3 dirToTarget = Vector3.Normalize(leader.Position - actor.Position);
+                        if (Vector3.Dot(Helper.Rot2Dir(actor.Rotation), dirToTarget) < 0.9f)
                             AimShoot();
                     }
                     else
@@ -363,7 +363,7 @@ namespace Creed_Arena.Players
             }
             else
             {
-                m.WantedFaceDirection = genericDir;
+                actor.WantedFaceDirection = genericDir;
             }
 
             
@@ -417,13 +417,13 @@ namespace Creed_Arena.Players
             }
 
             float innerDist = 10;
-            float dist = Vector3.Distance(m.Position, target.Position);
+            float dist = Vector3.Distance(actor.Position, target.Position);
 
-            if (m.Gun != null && m.Gun is Shotgun)
+            if (actor.Gun != null && actor.Gun is Shotgun)
                 innerDist = 1;
 
             // Shotguns orbit at 3 units with no melee; other guns melee under 3.
-            if (m.Gun != null && m.Gun is Shotgun)
+            if (actor.Gun != null && actor.Gun is Shotgun)
                 innerDist = 3;
             else if (dist < 3)
             {
@@ -434,7 +434,7 @@ namespace Creed_Arena.Players
 
             float addRot = rotationOffset;
 
-            Vector3 directionToTarget = Vector3.Normalize(target.Position - m.Position);
+            Vector3 directionToTarget = Vector3.Normalize(target.Position - actor.Position);
 
             if (dist > innerDist) //outer
                 addRot += Helper.Dir2Rot(directionToTarget);
@@ -444,9 +444,9 @@ namespace Creed_Arena.Players
                 addRot += Helper.Dir2Rot(directionToTarget) + MathHelper.PiOver2 * circleDir;
 
 
-            m.WantedMoveDirection = Helper.Rot2Dir(addRot);
+            actor.WantedMoveDirection = Helper.Rot2Dir(addRot);
 
-            lastDir = m.WantedMoveDirection;
+            lastDir = actor.WantedMoveDirection;
 
             AimShoot();
         }
@@ -460,15 +460,15 @@ namespace Creed_Arena.Players
             target = FindClosestTarget(out dist);
 
             if (target == null)
-                m.WantedFaceDirection = Vector3.Zero;
+                actor.WantedFaceDirection = Vector3.Zero;
             else
             {
-                m.WantedFaceDirection = Helper.Rot2Dir(aimRotation);
+                actor.WantedFaceDirection = Helper.Rot2Dir(aimRotation);
                 float s = Math.Min(0.05f  * difficulty, 1);
                 aimRotation += (wantedAim - aimRotation) * s;
 
                 if (shooting && FireBursts())
-                    m.Action("shoot");
+                    actor.Action("shoot");
 
                 updateTimer += dt;
                 if (updateTimer < updateSpeed / difficulty)
@@ -477,7 +477,7 @@ namespace Creed_Arena.Players
                 shooting = false;
                 updateTimer -= updateSpeed / difficulty;
 
-                float targetDist = Vector3.Distance(target.Position, m.Position);
+                float targetDist = Vector3.Distance(target.Position, actor.Position);
 
                 bool canSee = true;
                 if (target == null)
@@ -489,13 +489,13 @@ namespace Creed_Arena.Players
                 {
                     int contIndex = game.Players.IndexOf(target.Player);
                     if (!game.CameraControllers[contIndex].CamAim &&
-                         game.Cameras[contIndex].Frustrum.Contains(m.BodyBox) == ContainmentType.Disjoint)
+                         game.Cameras[contIndex].Frustrum.Contains(actor.BodyBox) == ContainmentType.Disjoint)
                             canSee = false;
                 }
 
                 if (canSee)
                 {
-                    wantedAim = Helper.Dir2Rot(Vector3.Normalize(target.Position - m.Position));
+                    wantedAim = Helper.Dir2Rot(Vector3.Normalize(target.Position - actor.Position));
                     if (float.IsNaN(wantedAim))
                         throw new IndexOutOfRangeException();
 
@@ -507,7 +507,7 @@ namespace Creed_Arena.Players
 
                     bool willShoot = false;
                     // Plasma cannons fire within 20 units even without line of sight.
-                    if (m.Gun != null && m.Gun is PlasmaCannon)
+                    if (actor.Gun != null && actor.Gun is PlasmaCannon)
                     {
                         if (Vector3.Distance(target.Position, Actor.Position) < 20)
                             willShoot = true;
@@ -516,7 +516,7 @@ namespace Creed_Arena.Players
                         shooting = true;
                 }
                 else
-                    m.WantedFaceDirection = Vector3.Zero;
+                    actor.WantedFaceDirection = Vector3.Zero;
 
             }
         }
@@ -543,13 +543,13 @@ namespace Creed_Arena.Players
                     burstTimer = -(game.Random(500) + 500);
             }
 
-            float targetDist = Vector3.Distance(target.Center, m.Center);
+            float targetDist = Vector3.Distance(target.Center, actor.Center);
 
             // Launchers hold fire under 4 units and Lightning beyond its range.
-            if (m.Gun is Launcher && targetDist < 4)
+            if (actor.Gun is Launcher && targetDist < 4)
                 shoot = false;
 
-            if (m.Gun is Lightning && targetDist > Lightning.MaxRange)
+            if (actor.Gun is Lightning && targetDist > Lightning.MaxRange)
                 shoot = false;
 
             return shoot;
@@ -557,22 +557,22 @@ namespace Creed_Arena.Players
 
         private void CheckGroundGuns()
         {
-            Gun g = game.Scene.ClosestGroundGun(m.Position);
+            Gun g = game.Scene.ClosestGroundGun(actor.Position);
 
             if (g == null)
                 return;
 
             // Without a gun the nearest ground gun is taken at any distance; otherwise only a
             // better one within 8 units and 1.5 in height.
-            if (m.Gun == null ||
-                (g.Value > m.Gun.Value &&
-                Vector3.Distance(g.Position, m.Position) < 8 &&
-                Math.Abs(g.Position.Y - m.Position.Y) < 1.5f))
+            if (actor.Gun == null ||
+                (g.Value > actor.Gun.Value &&
+                Vector3.Distance(g.Position, actor.Position) < 8 &&
+                Math.Abs(g.Position.Y - actor.Position.Y) < 1.5f))
             {
                 if (mode != "go_around")
                 {
                     oldMode = mode;
-                    StartGoAround(g.Position, -m.WantedMoveDirection);
+                    StartGoAround(g.Position, -actor.WantedMoveDirection);
                 }
                 else
                 {
@@ -589,20 +589,20 @@ namespace Creed_Arena.Players
             if (!(game.Challenge is Collect))
                 return;
 
-            Gun currentGun = m.Gun;
+            Gun currentGun = actor.Gun;
             if (currentGun != null && currentGun is Keg)
             {
-                Vector3 homeAreaPos = ((Collect)game.Challenge).GetHomeAreaPos(m);
+                Vector3 homeAreaPos = ((Collect)game.Challenge).GetHomeAreaPos(actor);
                 if (mode != "go_around")
                 {
                     oldMode = "circle";
-                    StartGoAround(homeAreaPos, -m.WantedMoveDirection);
+                    StartGoAround(homeAreaPos, -actor.WantedMoveDirection);
                 }
                 else goDest = homeAreaPos;
             }
             else if (leader == null)
             {
-                targetKeg = ((Collect)game.Challenge).GetClosestKeg(m);
+                targetKeg = ((Collect)game.Challenge).GetClosestKeg(actor);
 
                 if (targetKeg != null)
                 {
@@ -611,7 +611,7 @@ namespace Creed_Arena.Players
                         goDest = targetKeg.Position;
                     }
                     else
-                        StartGoAround(targetKeg.Position, -m.WantedMoveDirection);
+                        StartGoAround(targetKeg.Position, -actor.WantedMoveDirection);
                 }
             }
         }

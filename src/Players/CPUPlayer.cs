@@ -49,20 +49,20 @@ namespace Creed_Arena.Players
         public virtual void Wait()
         {
             mode = "wait";
-            m.WantedMoveDirection = Vector3.Zero;
+            actor.WantedMoveDirection = Vector3.Zero;
         }
         public virtual void Victory()
         { 
             mode = "wait";
-            m.WantedMoveDirection = Vector3.Zero;
+            actor.WantedMoveDirection = Vector3.Zero;
         }
         /// <summary>
         /// Runs straight ahead at run speed and reports true after 1500 ms.
         /// </summary>
         protected bool KickStartUpdate( )
         { 
-            m.SetMoveSpeed("run");
-            m.WantedMoveDirection = Helper.Rot2Dir(m.Rotation);
+            actor.SetMoveSpeed("run");
+            actor.WantedMoveDirection = Helper.Rot2Dir(actor.Rotation);
 
             kickstartTimer += dt;
             if (kickstartTimer > 1500)
@@ -86,14 +86,14 @@ namespace Creed_Arena.Players
             {
                 if (a.Player.Team == Team)
                     continue;
-                if (a == m)
+                if (a == actor)
                     continue;
                 if (a.Dead)
                     continue;
                 if (a.LifeTimer < 4000) 
                     continue;
 
-                float dist = Vector3.Distance(a.Position, m.Position);
+                float dist = Vector3.Distance(a.Position, actor.Position);
 
                 if (dist < bestDist)
                 {
@@ -118,7 +118,7 @@ namespace Creed_Arena.Players
                 Actor a = game.Scene.Actors[i];
                 if (a.Player.Team == Team)
                     continue;
-                if (a == m)
+                if (a == actor)
                     continue;
                 if (a.Dead)
                     continue;
@@ -126,8 +126,8 @@ namespace Creed_Arena.Players
                 if (!LineOfSight(a))
                     continue;
 
-                Vector3 dir = Vector3.Normalize(a.Position - m.Position);
-                float dist = Vector3.Distance(a.Position, m.Position);
+                Vector3 dir = Vector3.Normalize(a.Position - actor.Position);
+                float dist = Vector3.Distance(a.Position, actor.Position);
                 if (Vector3.Dot(dir, faceDir) > 0.6f && dist < bestDist)
                 {
                     bestDist = dist;
@@ -145,10 +145,10 @@ namespace Creed_Arena.Players
         protected bool LineOfSight(Actor actor)
         {
             Vector3 myPos;
-            if (m.GunPos != Vector3.Zero)
-                myPos = m.GunPos;
+            if (this.actor.GunPos != Vector3.Zero)
+                myPos = this.actor.GunPos;
             else
-                myPos = m.Center;
+                myPos = this.actor.Center;
             Vector3 targetPos = actor.Center;
 
             Ray ray = new Ray(myPos, Vector3.Normalize(targetPos - myPos));
@@ -180,9 +180,9 @@ namespace Creed_Arena.Players
         /// </summary>
         protected bool BlockAhead()
         {
-            BoundingBox box = m.BodyBox;
+            BoundingBox box = actor.BodyBox;
             box.Min.Y = box.Max.Y - 0.3f;
-            Vector3 moveDir = Helper.Rot2Dir(m.Rotation);
+            Vector3 moveDir = Helper.Rot2Dir(actor.Rotation);
             Vector3 offset = moveDir * 4;
             box.Max += offset;
             box.Min += offset;
@@ -214,7 +214,7 @@ namespace Creed_Arena.Players
             {
                 // Once free, the turn side is re-chosen as the shorter way round toward the
                 // destination.
-                float dirRot = Helper.Dir2Rot(Vector3.Normalize(goDest - m.Center));
+                float dirRot = Helper.Dir2Rot(Vector3.Normalize(goDest - actor.Center));
 
                 float diff = MathHelper.WrapAngle(dirRot - goRotation);
 
@@ -223,17 +223,17 @@ namespace Creed_Arena.Players
 
             // The destination is flattened to this actor's height so the 2-unit arrival test
             // ignores height.
-            goDest.Y = m.Center.Y;
+            goDest.Y = actor.Center.Y;
 
             Vector3 rightDir = Helper.Rot2Dir(goRotation + MathHelper.PiOver2 * goTurnDir);
-            Ray rayRight = new Ray(m.Center, rightDir);
-            Vector3? rightPnt = game.Scene.CollisionAll(rayRight,m);
+            Ray rayRight = new Ray(actor.Center, rightDir);
+            Vector3? rightPnt = game.Scene.CollisionAll(rayRight,actor);
 
             float rightDist = 0;
             if (rightPnt.HasValue)
-                rightDist = Vector3.Distance(rightPnt.Value, m.Center);
+                rightDist = Vector3.Distance(rightPnt.Value, actor.Center);
 
-            if ((!rightPnt.HasValue || rightDist > 3.5f) && !m.BodyBlock && !barrierBlock)
+            if ((!rightPnt.HasValue || rightDist > 3.5f) && !actor.BodyBlock && !barrierBlock)
             {
                 goRotation += goTurnDir * (dt / 1000.0f) * 5;
                 goFree = true;
@@ -244,18 +244,18 @@ namespace Creed_Arena.Players
                 goFree = false;
             }
 
-            if (m.FootBlock && !m.BodyBlock)
-                m.Action("jump");
+            if (actor.FootBlock && !actor.BodyBlock)
+                actor.Action("jump");
 
-            m.WantedMoveDirection = Helper.Rot2Dir(goRotation);
+            actor.WantedMoveDirection = Helper.Rot2Dir(goRotation);
 
             if (goTimer > 4000)
             {
-                m.Action("jump");
+                actor.Action("jump");
                 return true;
             }
             
-            if (Vector3.Distance(m.Center, goDest) < 2)
+            if (Vector3.Distance(actor.Center, goDest) < 2)
                 return true;
             
             return false;
@@ -268,15 +268,15 @@ namespace Creed_Arena.Players
             // Effective difficulty scales the per-bot base by the global level.
             difficulty = BaseDifficulty * game.Difficulty.Level;
 
-            if (m.WantedMoveDirection != Vector3.Zero)
+            if (actor.WantedMoveDirection != Vector3.Zero)
             {
                 // Flags a barrier only while trying to move; with no wanted direction the flag is
                 // always cleared.
-                Vector3? pnt = game.Scene.AIBlock(m.BodyBox, m.WantedMoveDirection);
+                Vector3? pnt = game.Scene.AIBlock(actor.BodyBox, actor.WantedMoveDirection);
                 if (pnt.HasValue)
                 {
                     barrierBlock = true;
-                    barrierDir = Vector3.Normalize(pnt.Value - m.Center);
+                    barrierDir = Vector3.Normalize(pnt.Value - actor.Center);
                 }
                 else barrierBlock = false;
             }

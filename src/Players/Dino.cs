@@ -20,12 +20,12 @@ namespace Creed_Arena.Players
         {
             if (mode == "wait" || game.Challenge.Finished)
             {
-                m.WantedMoveDirection = Vector3.Zero;
+                actor.WantedMoveDirection = Vector3.Zero;
                 return;
             }
 
             base.Update(dt);
-            if (m.Dead) return;
+            if (actor.Dead) return;
 
             if (mode == "kickstart")
             {
@@ -38,11 +38,11 @@ namespace Creed_Arena.Players
             else if (mode == "bite")
             {
                 // Stand still through the bite, then pause (shorter at higher difficulty).
-                m.WantedMoveDirection = Vector3.Zero;
+                actor.WantedMoveDirection = Vector3.Zero;
                 timer += dt;
                 if (timer > 600 + 600 / difficulty)
                 {
-                    m.Action("idle");
+                    actor.Action("idle");
                     mode = "chase";
                 }
             }
@@ -58,34 +58,34 @@ namespace Creed_Arena.Players
             if (target == null)
             {
                 // Nobody to hunt: wander, turning away from walls.
-                m.SetMoveSpeed("walk");
-                m.WantedMoveDirection = Helper.Rot2Dir(m.Rotation + (m.BodyBlock || barrierBlock ? 0.3f : 0));
-                if (m.FootBlock) m.Action("jump");
+                actor.SetMoveSpeed("walk");
+                actor.WantedMoveDirection = Helper.Rot2Dir(actor.Rotation + (actor.BodyBlock || barrierBlock ? 0.3f : 0));
+                if (actor.FootBlock) actor.Action("jump");
                 return;
             }
 
-            m.SetMoveSpeed("run");
-            Vector3 dir = Helper.DirectionXZ(m.Position, target.Position);
-            if (dir == Vector3.Zero) dir = Helper.Rot2Dir(m.Rotation);
-            dist = Helper.DistanceXZ(m.Position, target.Position);
+            actor.SetMoveSpeed("run");
+            Vector3 dir = Helper.DirectionXZ(actor.Position, target.Position);
+            if (dir == Vector3.Zero) dir = Helper.Rot2Dir(actor.Rotation);
+            dist = Helper.DistanceXZ(actor.Position, target.Position);
 
-            if (dist < 2.2f && System.Math.Abs(target.Position.Y - m.Position.Y) < 1.5f)
+            if (dist < 2.2f && System.Math.Abs(target.Position.Y - actor.Position.Y) < 1.5f)
             {
-                m.WantedMoveDirection = dir;
+                actor.WantedMoveDirection = dir;
                 // Bite once it faces the target: the bite lands 1.5 ahead, within 1 of the target.
-                if (Vector3.Dot(Helper.Rot2Dir(m.Rotation), dir) > 0.8f)
+                if (Vector3.Dot(Helper.Rot2Dir(actor.Rotation), dir) > 0.8f)
                 {
-                    ((Actors.Dino)m).Target = target;
-                    m.Action("bite");
+                    ((Actors.Dino)actor).Target = target;
+                    actor.Action("bite");
                     mode = "bite";
                     timer = 0;
                 }
                 return;
             }
 
-            m.WantedMoveDirection = dir;
-            if (m.BodyBlock || barrierBlock) StartGoAround(target.Position, dir);
-            else if (m.FootBlock) m.Action("jump");
+            actor.WantedMoveDirection = dir;
+            if (actor.BodyBlock || barrierBlock) StartGoAround(target.Position, dir);
+            else if (actor.FootBlock) actor.Action("jump");
         }
     }
 }

@@ -24,8 +24,8 @@ namespace Creed_Arena.Players
             : base(game, actor, team)       
         {             
             this.controlIndex = controlIndex;
-            controller = new ControlModule(game, m, controlIndex);
-            Rumbler = new RumbleModule(game, m, controlIndex);
+            controller = new ControlModule(game, actor, controlIndex);
+            Rumbler = new RumbleModule(game, actor, controlIndex);
 
             Name = name;
         }
@@ -43,13 +43,13 @@ namespace Creed_Arena.Players
         public void Wait()
         {
             posing = true;
-            m.WantedMoveDirection = Vector3.Zero;
+            actor.WantedMoveDirection = Vector3.Zero;
         }
         public void Victory()
         {
             posing = true;
-            m.Action("victory");
-            m.WantedMoveDirection = Vector3.Zero;
+            actor.Action("victory");
+            actor.WantedMoveDirection = Vector3.Zero;
         }
         /// <summary>
         /// The base rez timer still runs while posing; input is skipped in menus and while a
@@ -73,7 +73,7 @@ namespace Creed_Arena.Players
             shooting = controller.Shooting;
 
             Rumbler.Update(dt);
-            deadLastFrame = m.Dead;
+            deadLastFrame = actor.Dead;
             startedLastFrame = game.Challenge.Started;
         } 
         protected override void RezActor()

@@ -26,33 +26,33 @@ namespace Creed_Arena.Players
         private void StartSearch()
         {
             mode = "search";
-            m.SetMoveSpeed("walk");
-            m.WantedMoveDirection = Helper.Rot2Dir(m.Rotation);
+            actor.SetMoveSpeed("walk");
+            actor.WantedMoveDirection = Helper.Rot2Dir(actor.Rotation);
         }
 
         private void StartWaypoints()
         {
             mode = "waypoints";
             WPSys = game.Scene.Level.WaypointSystem;
-            currentWP = WPSys.GetClosestStartPoint(m.Position, out routeNum);
+            currentWP = WPSys.GetClosestStartPoint(actor.Position, out routeNum);
         }
 
         protected void Waypoints()
         {
             // A waypoint counts as reached within 2 units on the XZ plane; a finish point ends the
             // route and returns to search.
-            if (WPSys.DistanceXZ(m.Position, currentWP.position) < 2)
+            if (WPSys.DistanceXZ(actor.Position, currentWP.position) < 2)
             {
-                if (currentWP.type == WaypointType.jump) m.Action("jump");
+                if (currentWP.type == WaypointType.jump) actor.Action("jump");
                 if (currentWP.type == WaypointType.finish) StartSearch();
                 else currentWP = WPSys.GetNextPoint(routeNum, currentWP);
             }
 
-            float wantedRotation = Helper.Dir2Rot(WPSys.DirectionXZ(m.Position, currentWP.position)) + rotationOffset;
-            m.WantedMoveDirection = Helper.Rot2Dir(wantedRotation);
+            float wantedRotation = Helper.Dir2Rot(WPSys.DirectionXZ(actor.Position, currentWP.position)) + rotationOffset;
+            actor.WantedMoveDirection = Helper.Rot2Dir(wantedRotation);
 
             // Body blocked? Something's up
-            if (m.BodyBlock)
+            if (actor.BodyBlock)
             {
                 blockTimer += dt;
                 // After more than 1000 ms blocked, a start point leads to going around it;
@@ -62,7 +62,7 @@ namespace Creed_Arena.Players
                     if (currentWP.type == WaypointType.start)
                     {
                         oldMode = "waypoints";
-                        StartGoAround(currentWP.position, m.WantedMoveDirection);
+                        StartGoAround(currentWP.position, actor.WantedMoveDirection);
                     }
                     else if (target != null) mode = "attack";
                     else StartSearch(); // should really not happen
@@ -72,7 +72,7 @@ namespace Creed_Arena.Players
             {
                 blockTimer = 0;
                 // Now walk over some crates
-                if (m.FootBlock) m.Action("jump");
+                if (actor.FootBlock) actor.Action("jump");
                 else rotationOffset *= 0.97f;
             }
             
@@ -80,7 +80,7 @@ namespace Creed_Arena.Players
             // See some undead scum? Choke them
             float dist;
             Vector3 dir;
-            target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(m.Rotation));
+            target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(actor.Rotation));
             // Attacking does not begin while still heading for the route's start point.
             if (dist < 10 && currentWP.type != WaypointType.start)
                 mode = "attack";
@@ -109,34 +109,34 @@ namespace Creed_Arena.Players
                 if ((this.Actor.BodyBlock || BlockAhead()) && this.Actor.CurrentAction != "turn")
                 {
                     // When blocked ahead, the troll turns one radian from its current facing.
-                    m.WantedFaceDirection = Helper.Rot2Dir(m.Rotation + 1);
-                    m.Action("turn");
+                    actor.WantedFaceDirection = Helper.Rot2Dir(actor.Rotation + 1);
+                    actor.Action("turn");
                 }
                 else if (this.Actor.FootBlock)
-                    m.Action("jump");
+                    actor.Action("jump");
 
                 // Being hit takes priority over sight and turns the troll on whoever hit it.
                 if (LastAggressor != null)
                 {
                     target = LastAggressor;
                     mode = "attack";
-                    m.Action("roar");
-                    m.SetMoveSpeed("run");
-                    m.WantedMoveDirection = Vector3.Normalize(target.Position - m.Position);
+                    actor.Action("roar");
+                    actor.SetMoveSpeed("run");
+                    actor.WantedMoveDirection = Vector3.Normalize(target.Position - actor.Position);
                     LastAggressor = null;
                 }
-                else if (m.CurrentAction != "turn")
+                else if (actor.CurrentAction != "turn")
                 {
                     float dist = 0;
                     Vector3 dir = Vector3.Zero;
-                    target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(m.Rotation));
+                    target = FindClosestFrontTarget(out dist, out dir, Helper.Rot2Dir(actor.Rotation));
                     // Sight range scales with difficulty: 10 units per level.
                     if (dist < 10 * difficulty)
                     {
                         mode = "attack";
-                        m.Action("roar");
-                        m.SetMoveSpeed("run");
-                        m.WantedMoveDirection = dir;
+                        actor.Action("roar");
+                        actor.SetMoveSpeed("run");
+                        actor.WantedMoveDirection = dir;
                     }
                 }
             }
@@ -148,25 +148,25 @@ namespace Creed_Arena.Players
                 }
                 else
                 {
-                    m.WantedMoveDirection = Vector3.Normalize(target.Position - m.Position);
+                    actor.WantedMoveDirection = Vector3.Normalize(target.Position - actor.Position);
                     if (this.Actor.BodyBlock)
                     {
                         oldMode = "attack";
                         // If the target is more than 2 units higher, the troll follows waypoints
                         // rather than walking around the obstacle.
-                        if (target.Position.Y - m.Position.Y > 2)
+                        if (target.Position.Y - actor.Position.Y > 2)
                             StartWaypoints();
                         else
-                            StartGoAround(target.Position, m.WantedMoveDirection);
+                            StartGoAround(target.Position, actor.WantedMoveDirection);
                     }
                     else if (this.Actor.FootBlock)
-                        m.Action("jump");
+                        actor.Action("jump");
                     else
                     {
                         // Within 3 units it strikes, then waits in limbo before searching again.
-                        if (Vector3.Distance(m.Position, target.Position) < 3)
+                        if (Vector3.Distance(actor.Position, target.Position) < 3)
                         {
-                            m.Action("shoot");
+                            actor.Action("shoot");
                             mode = "limbo";
                             limboTimer = 0;
                         }
